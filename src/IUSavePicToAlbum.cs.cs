@@ -1,0 +1,4 @@
+internal interface IUSavePicToAlbum
+{
+    void SavePictureToAlbum(string filename);
+}
