@@ -5,6 +5,7 @@ using UnityEngine.Networking;
 using System.Collections.Generic;
 using System.Linq;
 using System;
+using NetworkData;
 
 /// <summary>
 /// JsonUtility matches fields by name, so these names must stay exactly as the payload spells them.

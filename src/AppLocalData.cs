@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections;
 using UnityEngine.Networking;
 using UnityEngine.UI;
+using NetworkData;
 
 
 //服务端保存类
@@ -26,6 +27,11 @@ public class AppLocalData : MonoBehaviour
     public static string currBackground;
 
     static string dTexturesDataFileName = "defaultTextures.json";
+    static string categoryDataFileName = "categories.json";
+    static string clothItemsDataFileName = "clothItems.json";
+    static string designsDataFileName = "designs.json";
+    static string fmlDataFileName = "materialFml.json";
+    static string modelsDataFileName = "models.json";
 
     static CategoryList jsonCategoryData = new CategoryList();
     static ElementList jsonClothItems = new ElementList();
@@ -115,10 +121,11 @@ public class AppLocalData : MonoBehaviour
 
     void Start()
     {
+        LoadInitData();
     }
 
     //场景文字翻译
-    void TranslateScene()
+    public static void TranslateScene()
     {
         Text[] sceneText = Resources.FindObjectsOfTypeAll<Text>();
         LanguageHelper.Traslate(sceneText);
@@ -138,14 +145,46 @@ public class AppLocalData : MonoBehaviour
         ResourcesHelper.LoadAllUserTexture(AppLocalData.userIconImageSavePath);
     }
 
+    //读取json文件
+    static string ReadJsonFile(string filePath)
+    {
+        if (Application.platform == RuntimePlatform.Android)
+        {
+            WWW www = new WWW(filePath);
+            while (!www.isDone) { }
+            return www.text;
+        }
+        return File.Exists(filePath) ? File.ReadAllText(filePath) : string.Empty;
+    }
+
     //加载分类数据
     public static void LoadCategoryData()
     {
+        categoryData.Clear();
+        string dataAsJson = ReadJsonFile(Path.Combine(Application.streamingAssetsPath, categoryDataFileName));
+        if (dataAsJson != string.Empty)
+        {
+            JsonUtility.FromJsonOverwrite(dataAsJson, jsonCategoryData);
+            foreach (CategoryData item in jsonCategoryData.category)
+            {
+                categoryData.Add(item.id, item);
+            }
+        }
     }
 
     //加载服装数据
     public static void LoadClothItemData()
     {
+        clothItemsData.Clear();
+        string dataAsJson = ReadJsonFile(Path.Combine(Application.streamingAssetsPath, clothItemsDataFileName));
+        if (dataAsJson != string.Empty)
+        {
+            JsonUtility.FromJsonOverwrite(dataAsJson, jsonClothItems);
+            foreach (ElementData item in jsonClothItems.clothElements)
+            {
+                clothItemsData.Add(item.elementid, item);
+            }
+        }
     }
 
     //加载默认菜单栏贴图列表
@@ -177,15 +216,45 @@ public class AppLocalData : MonoBehaviour
     //加载默认材料组合菜单栏
     void LoadDefaultMaterialFmlData()
     {
+        fmlDefaultMaterialData.Clear();
+        string dataAsJson = ReadJsonFile(Path.Combine(Application.streamingAssetsPath, fmlDataFileName));
+        if (dataAsJson != string.Empty)
+        {
+            JsonUtility.FromJsonOverwrite(dataAsJson, jsonfmlDefaultMaterial);
+            foreach (MaterialFmlData item in jsonfmlDefaultMaterial.materialFML)
+            {
+                fmlDefaultMaterialData.Add(item.elementid, item);
+            }
+        }
     }
     //加载菜单栏贴图
     void LoadMaterialFmlData()
     {
+        fmlMaterialData.Clear();
+        string dataAsJson = ReadJsonFile(Path.Combine(Application.persistentDataPath, fmlDataFileName));
+        if (dataAsJson != string.Empty)
+        {
+            JsonUtility.FromJsonOverwrite(dataAsJson, jsonfmlMaterial);
+            foreach (MaterialFmlData item in jsonfmlMaterial.materialFML)
+            {
+                fmlMaterialData.Add(item.elementid, item);
+            }
+        }
     }
 
     //加载设计数据
     void LoadDesignsData()
     {
+        designData.Clear();
+        string dataAsJson = ReadJsonFile(Path.Combine(Application.persistentDataPath, designsDataFileName));
+        if (dataAsJson != string.Empty)
+        {
+            JsonUtility.FromJsonOverwrite(dataAsJson, jsonDesigns);
+            foreach (DesignData item in jsonDesigns.designs)
+            {
+                designData.Add(item.idDesign, item);
+            }
+        }
     }
 
     //转码
@@ -203,11 +272,27 @@ public class AppLocalData : MonoBehaviour
     //加载模型数据
     void LoadModelsData()
     {
+        modelsData.Clear();
+        string dataAsJson = ReadJsonFile(Path.Combine(Application.streamingAssetsPath, modelsDataFileName));
+        if (dataAsJson != string.Empty)
+        {
+            JsonUtility.FromJsonOverwrite(dataAsJson, jsonModelData);
+            foreach (ModelData item in jsonModelData.models)
+            {
+                modelsData.Add(item.ModelId, item);
+            }
+        }
     }
 
     //保存设计数据
     public static void SaveDesigns()
     {
+        jsonDesigns.designs.Clear();
+        foreach (KeyValuePair<int, DesignData> entry in designData)
+        {
+            jsonDesigns.designs.Add(entry.Value);
+        }
+        File.WriteAllText(Path.Combine(Application.persistentDataPath, designsDataFileName), JsonUtility.ToJson(jsonDesigns, true));
     }
 
     //添加材料菜单栏
@@ -225,6 +310,12 @@ public class AppLocalData : MonoBehaviour
     //保存材料菜单栏
     public static void SaveMaterialFmlData()
     {
+        jsonfmlMaterial.materialFML.Clear();
+        foreach (KeyValuePair<int, MaterialFmlData> entry in fmlMaterialData)
+        {
+            jsonfmlMaterial.materialFML.Add(entry.Value);
+        }
+        File.WriteAllText(Path.Combine(Application.persistentDataPath, fmlDataFileName), JsonUtility.ToJson(jsonfmlMaterial, true));
     }
 
     //保存默认菜单栏
@@ -414,6 +505,8 @@ public class CategoryData
     public string title;			// 面料分类标题
     public int[] elements; //分类下相关联的域，比如朋塑，相关联的就是里子口袋
     public int categType;		// 面料所属类型
+    public string category;		// 种类名称
+    public string picName;		// 图片地址
 }
 
 // Category list definition (面料分类列表)
@@ -525,6 +618,12 @@ public class ModelData
     public int ModelId;				// 模型id
     public string ModelName;	    // 模型名
     public int[] clothItemsId;		//模型id对应的服装部件id 
+    public int id;
+    public string menuName;
+    public string modelType;
+    public string modelLink;
+    public Template2DRaw template2DPrefab;
+    public Vector3 cameraTransform;
 }
 
 // Model list definition (模型列表)

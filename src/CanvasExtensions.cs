@@ -3,6 +3,10 @@ using UnityEngine.UI;
 
 internal static class CanvasExtensions
 {
+	public static void ChangeIamgeSize(this RawImage image, Texture2D t, float tarWidth, float tarHeight)
+	{
+		Player.Instance.ChangeIamgeSize(t, image, tarWidth, tarHeight);
+	}
 
 	/// <summary>
 	/// Size the image's size to parent's size area.

@@ -5,6 +5,7 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 using UnityEngine.Networking;
 using System;
+using NetworkData;
 
 /// <summary>
 /// Filled by JsonUtility.FromJsonOverwrite, so field names must match the response keys.
@@ -181,7 +182,7 @@ public class ClothesImageCtrl : MonoBehaviour {
         else if (webRequest.responseCode == 200)
         {
             string info = webRequest.downloadHandler.text;
-            PayOrderInfoResult orderResult = new PayOrderInfoResult();
+            PayData orderResult = new PayData();
             JsonUtility.FromJsonOverwrite(info, orderResult);
             if(orderResult.status==0)
             {

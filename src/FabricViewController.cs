@@ -37,13 +37,13 @@ public class FabricViewController : ViewController
     /// </summary>
     private void Start()
     {
-        ObserverNotificationCenter.Instance.AddObserver(this, "OnUserFabricClick", OnUserFabricCallBack);
+        ObserverNotificationCenter.Instance.AddObserver(this, "ChangeFab", OnUserFabricCallBack);
         InitView();
     }
 
     private void OnDestroy()
     {
-        ObserverNotificationCenter.Instance.RemoveObserver(this, "OnUserFabricClick");
+        ObserverNotificationCenter.Instance.RemoveObserver(this, "ChangeFab");
     }
 
     #region Functions

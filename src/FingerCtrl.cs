@@ -38,6 +38,22 @@ public class FingerCtrl : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDr
 	public void OnEndDrag(PointerEventData eventData)
 	{
 	}
+	void Start()
+	{
+		ObserverNotificationCenter.Instance.AddObserver(this, "ChangeDistance", ChangeDistance);
+	}
+
+	void OnDestroy()
+	{
+		ObserverNotificationCenter.Instance.RemoveObserver(this, "ChangeDistance");
+	}
+
+	// Keeps the pinch starting from the scale the slider set.
+	void ChangeDistance(object[] obj)
+	{
+		distance = (float)obj[0];
+	}
+
 	void OnEnable()
 	{
 		// Starts the pinch from the material's current x scale so the first pinch does not jump.

@@ -49,6 +49,14 @@ public class GlobalConstant
         public static string style2DView = "StyleView2DCanvas";
 
         public static string Model2DDesignCanvas= "2DModelDesignCanvas";
+
+        public static string LoginCanvas = "LoginCanvas";
+
+        public static string RegisterCanvas = "RegisterCanvas";
+
+        public static string FristNavigationCanvas = "FristNavigationCanvas";
+
+        public static string TipsCanvas = "TipsCanvas";
     }
 
     public static class URL
@@ -91,6 +99,10 @@ public class GlobalConstant
 
         public static readonly string Compose2D= AppLocalData.RealServerName + "/template2d/compose";//2d贴片图生成
 
+        public static readonly string composeHD = AppLocalData.RealServerName + "/template2d/composeHD";//2d高清贴片图生成
+
+        public static readonly string Template2dOwnList = AppLocalData.RealServerName + "/template2d/ownList";//我的2d模板
+
         public static readonly string FabricUpload= AppLocalData.RealServerName + "/app3dFlowerMyUpload/save";//我的上传
 
         public static readonly string FabricList= AppLocalData.RealServerName + "/app3dFlowerMyUpload/list";//获取我的上传列表
@@ -106,4 +118,24 @@ public class GlobalConstant
         public static readonly string UpdateFabricMenu= AppLocalData.RealServerName + "/app3dFlowerMyUploadType/update";//修改菜单栏
         
     }
+
+    public static class OssSuffix
+    {
+        public static readonly string Reduce450 = AppLocalData.ReducePicture;
+
+        public static readonly string Cricle = "?x-oss-process=image/circle,r_100";
+    }
+
+    public static class MyColor
+    {
+        public static readonly Color gray155 = new Color(155 / 255f, 155 / 255f, 155 / 255f, 1);
+
+        public static readonly Color gray204 = new Color(204 / 255f, 204 / 255f, 204 / 255f, 1);
+
+        public static readonly Color black31 = new Color(31 / 255f, 31 / 255f, 31 / 255f, 1);
+
+        public static readonly Color black94 = new Color(94 / 255f, 94 / 255f, 94 / 255f, 1);
+    }
+
+    public enum DirectionBtn { Down = 1, Up, Left, Right }
 }

@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
+using NetworkData;
 
 /// <summary>
 /// Drives the sign-in screen: login, registration by texted code with a trade role, and password
@@ -110,8 +111,6 @@ public class LoginController : MonoBehaviour
       // Delete all user data to request for login
       AppLocalData.DeleteLocalPersonalInfoData();
 
-      // LoadLanguage has an empty body, so this call and OnLanguageChange change nothing on
-      // screen.
       LoadLanguage(AppLocalData.currLanguage);
 
       isForgotPassword = false;
@@ -526,6 +525,9 @@ public class LoginController : MonoBehaviour
 
    private void LoadLanguage(string lgFileName)
    {
+      AppLocalData.currLanguage = lgFileName;
+      LanguageHelper.LoadLanguageTranslation(lgFileName);
+      AppLocalData.TranslateScene();
    }
 
    public void OnLanguageChange(int value)
@@ -545,6 +547,7 @@ public class LoginController : MonoBehaviour
             LoadLanguage("cn");
             break;
       }
+      AppLocalData.SaveSettings();
    }
 
    public void OnRoleToggleValueChange(bool value)

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using NetworkData;
 
 public class LoginCtrl : MonoBehaviour
 {

@@ -3,29 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-#region 衣服选择相关类
-/// <summary>
-/// Wrapper for JsonUtility, which cannot parse a bare JSON array; the config JSON must be an object
-/// whose "category" field holds the array.
-/// </summary>
-[Serializable]
-public class CategoryList
-{
-    public List<CategoryData> category;
-}
-[Serializable]
-public class CategoryData
-{
-    //商品id
-    public int id;
-    //种类名称
-    public string category;
-    //图片地址
-    public string picName;
-    //所属专区
-    public int categType;
-}
-#endregion
+using NetworkData;
 /// <summary>
 /// Main screen controller. Category data arrives asynchronously in Start, so toggle handlers that
 /// index category2DData assume the request has finished.

@@ -2,6 +2,7 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
+using NetworkData;
 
 //服务器回调结构
 [System.Serializable]
@@ -40,6 +41,15 @@ public class Net : MonoBehaviour
         }
     }
 
+    public ServerResultData UserData = new ServerResultData();
+
+    public void SetUserData(ServerResultData data)
+    {
+        UserData = data;
+        AppLocalData.userInfoData.Token = data.token;
+        AppLocalData.userInfoData.UserId = data.user.id;
+    }
+
     /// <summary>
     /// 发送
     /// </summary>
@@ -47,11 +57,11 @@ public class Net : MonoBehaviour
     /// <param name="formData">Formdata.</param>
     /// <param name="callback">Callback.</param>
     /// <param name="ErrorBack">Error back.</param>
-    public  void Send<T>(string url, WWWForm formData, CallBack<T> callback,System.Action ErrorBack = null)
+    public  void Send<T>(string url, WWWForm formData, CallBack<T> callback, CallBack<T> ErrorBack = null, bool keepWait = false)
     {
         formData.AddField("token", AppLocalData.userInfoData.Token);
         formData.AddField("userId",AppLocalData.userInfoData.UserId);
-        StartCoroutine(SendQuestion<T>(url, formData, callback,ErrorBack));
+        StartCoroutine(SendQuestion<T>(url, formData, callback,ErrorBack, keepWait));
     }
 
     /// <summary>
@@ -61,7 +71,7 @@ public class Net : MonoBehaviour
     /// <param name="formData">Formdata.</param>
     /// <param name="callback">Callback.</param>
     /// <param name="ErrorBack">Error back.</param>
-    IEnumerator SendQuestion<T>(string url, WWWForm formData, CallBack<T> callback, System.Action ErrorBack = null)
+    IEnumerator SendQuestion<T>(string url, WWWForm formData, CallBack<T> callback, CallBack<T> ErrorBack = null, bool keepWait = false)
     {
         UIManager.Instance.OpenUI(GlobalConstant.UIName.WaitCanvas);
         UnityWebRequest webRequest = UnityWebRequest.Post(url, formData);
@@ -99,12 +109,13 @@ public class Net : MonoBehaviour
                     {
                         if (ErrorBack != null)
                         {
-                            ErrorBack();
+                            ErrorBack(data);
                         }
                     }
                 }
             }
         }
-        UIManager.Instance.CloseUI(GlobalConstant.UIName.WaitCanvas);
+        if (!keepWait)
+            UIManager.Instance.CloseUI(GlobalConstant.UIName.WaitCanvas);
     }
 }

@@ -21,6 +21,7 @@ public class PayResultData
     /// </summary>
     public WXPayResult wxPay;
     public string aliPay;
+    public int id;
 }
 
 [Serializable]

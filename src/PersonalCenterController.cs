@@ -32,6 +32,7 @@ public class PersonalCenterController : ViewController
         // The picked photo arrives through the "Completed" notification; the observer is removed
         // in OnDestroy so a destroyed view is not called back.
         ObserverNotificationCenter.Instance.AddObserver(this, "Completed", AddFabricCalback);
+        ObserverNotificationCenter.Instance.AddObserver(this, "VIPFresh", InitMemberView);
 
         m_lastPickUpSuccessful = false;
 
@@ -61,6 +62,7 @@ public class PersonalCenterController : ViewController
     void OnDestroy()
     {
         ObserverNotificationCenter.Instance.RemoveObserver(this, "Completed");
+        ObserverNotificationCenter.Instance.RemoveObserver(this, "VIPFresh");
     }
 
     private void AddFabricCalback(params object[] obj)

@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
+using NetworkData;
 
 /// <summary>
 /// Global singleton created on first access and kept across scene loads.

@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
+using NetworkData;
 
 public class SceneController : MonoBehaviour
 {
@@ -259,7 +260,7 @@ public class SceneController : MonoBehaviour
 
     /// <summary>
     /// The current view is closed before the new one opens; MainViewCanvas is never closed here
-    /// and, when requested, is only activated without becoming m_curView.
+    /// and, when requested, is activated and becomes m_curView.
     /// </summary>
     public void SwitchToView(string viewUIName)
     {
@@ -284,6 +285,7 @@ public class SceneController : MonoBehaviour
         else if (viewUIName == GlobalConstant.UIName.MainViewCanvas)
         {
             mainViewCanvas.gameObject.SetActive(true);
+            m_curView = GlobalConstant.UIName.MainViewCanvas;
         }
     }
 
@@ -521,6 +523,7 @@ public class SceneController : MonoBehaviour
 
     private void SetRestoreButtonActive(bool active)
     {
+        restoreButton.SetActive(active);
     }
 
     public void OnQuit()

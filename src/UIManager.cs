@@ -108,7 +108,7 @@ public class UIManager : MonoBehaviour
     /// 打开温馨提示UI
     /// </summary>
     /// <param name="tips"></param>
-    public void OpenTipsUI(string tips)
+    public void OpenTipsUI(string tips, string title = "")
     {
         GameObject TipUi = OpenUI(GlobalConstant.UIName.tipsCanvas);
         if (TipUi != null)

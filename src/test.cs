@@ -7,6 +7,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
+using NetworkData;
 
 public class test : MonoBehaviour
 {

@@ -149,6 +149,9 @@ namespace NetworkData
     {
         public string backgroudImage;
         public string clotheImage;
+        public string clotheThumbnail;
+        public int width;
+        public int height;
         public string createTime;
         public int genrel1;
         public int genrel2;
