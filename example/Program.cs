@@ -1,0 +1,214 @@
+// The host's part: builds the scenes (there are no scene files), runs the player loop and feeds it
+// the user's actions, one a line on standard input.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class Host
+{
+    // Each scene's root objects and components, in the same line form as the views in src/Resources.
+    public static readonly Dictionary<string, string> Scenes = new Dictionary<string, string>
+    {
+        ["login"] = @"
+AppLocalData : AppLocalData
+ResourcesHelper : ResourcesHelper
+LoginCanvas : Canvas, LoginController(sceneToLoad=main, MainLoginPanel=LoginCanvas/MainLoginPanel, RegisterPanel=LoginCanvas/RegisterPanel, RegisterPanelStep2=LoginCanvas/RegisterPanelStep2, errorPanel=LoginCanvas/ErrorPanel, errorText=LoginCanvas/ErrorPanel/Text, loginPhoneField=LoginCanvas/MainLoginPanel/Phone, loginPasswdField=LoginCanvas/MainLoginPanel/Password, registerPhoneField=LoginCanvas/RegisterPanel/Phone, registerCodeField=LoginCanvas/RegisterPanel/Code, sendCodeBttn=LoginCanvas/RegisterPanel/SendCode, sendCodeWaitingText=LoginCanvas/RegisterPanel/Waiting, toggleGroup=LoginCanvas/RegisterPanel/Roles, toggleDealer=LoginCanvas/RegisterPanel/Roles/Dealer, toggleDesigner=LoginCanvas/RegisterPanel/Roles/Designer, toggleBrandSide=LoginCanvas/RegisterPanel/Roles/BrandSide, toggleMerchants=LoginCanvas/RegisterPanel/Roles/Merchants, newPasswordField=LoginCanvas/RegisterPanelStep2/Password, newPasswordReField=LoginCanvas/RegisterPanelStep2/PasswordAgain, waitingCanvas=WaitingCanvas)
+LoginCanvas/MainLoginPanel/Title : Text(text=登录)
+LoginCanvas/MainLoginPanel/Phone : InputField
+LoginCanvas/MainLoginPanel/Password : InputField
+LoginCanvas/MainLoginPanel/Login : Button
+LoginCanvas/MainLoginPanel/Login/Text : Text(text=登录)
+LoginCanvas/MainLoginPanel/Register/Text : Text(text=注册)
+LoginCanvas/MainLoginPanel/Forget/Text : Text(text=忘记密码)
+LoginCanvas/RegisterPanel/Phone : InputField
+LoginCanvas/RegisterPanel/Code : InputField
+LoginCanvas/RegisterPanel/SendCode/Text : Text(text=获取验证码)
+LoginCanvas/RegisterPanel/Waiting : Text
+LoginCanvas/RegisterPanel/Next/Text : Text(text=下一步)
+LoginCanvas/RegisterPanel/Roles : ToggleGroup
+LoginCanvas/RegisterPanel/Roles/Dealer : Toggle
+LoginCanvas/RegisterPanel/Roles/Dealer/Text : Text(text=面料商)
+LoginCanvas/RegisterPanel/Roles/Designer : Toggle
+LoginCanvas/RegisterPanel/Roles/Designer/Text : Text(text=设计师)
+LoginCanvas/RegisterPanel/Roles/BrandSide : Toggle
+LoginCanvas/RegisterPanel/Roles/BrandSide/Text : Text(text=辅料商)
+LoginCanvas/RegisterPanel/Roles/Merchants : Toggle
+LoginCanvas/RegisterPanel/Roles/Merchants/Text : Text(text=品牌方)
+LoginCanvas/RegisterPanelStep2/Password : InputField
+LoginCanvas/RegisterPanelStep2/PasswordAgain : InputField
+LoginCanvas/RegisterPanelStep2/Done/Text : Text(text=完成)
+-LoginCanvas/ErrorPanel : Image
+LoginCanvas/ErrorPanel/Text : Text
+-WaitingCanvas : Canvas
+",
+        ["main"] = @"
+AppLocalData : AppLocalData
+ResourcesHelper : ResourcesHelper
+UserLoginController : UserLoginController(loginScene=login)
+Main Camera #MainCamera : Camera
+ScreenShotCamera : Camera
+Directional Light : Light
+SceneController : SceneController(mainViewCanvas=MainViewCanvas, magazineViewCanvas=MagazineViewCanvas, clothRawImage=MainViewCanvas/ClothImage, restoreButton=MainViewCanvas/RestoreButton, screenShotCamera=ScreenShotCamera, magazineScreenShotCamera=ScreenShotCamera, mainLight=Directional Light)
+ModelsManager : ModelsManager(modelPosition=ModelPosition)
+ModelPosition : RotateOnTouch
+Unimgpicker #Unimgpicker : Kakera.Unimgpicker
+-MainViewCanvas : Canvas
+MainViewCanvas/ClothImage : RawImage, FingerCtrl
+MainViewCanvas/RestoreButton : Button
+MainViewCanvas/RestoreButton/Text : Text(text=恢复)
+-MagazineViewCanvas : Canvas, MagazineViewController
+",
+    };
+
+    static readonly StringBuilder output = new StringBuilder();
+
+    public static void Start(string scene, string persistentDataPath)
+    {
+        EngineHost.Reset(persistentDataPath);
+        EngineHost.SceneBuilder = name => EngineHost.BuildScene(Scenes[name]);
+        EngineHost.BuildScene(Scenes[scene]);
+        EngineHost.RunUntilIdle();
+    }
+
+    static bool Shown(Transform t)
+    {
+        for (; t != null; t = t.parent)
+            if (!t.gameObject.activeSelf) return false;
+        return true;
+    }
+
+    static IEnumerable<T> Live<T>() where T : Component
+    {
+        return EngineHost.RootObjects.SelectMany(r => r.GetComponentsInChildren<T>(true)).Where(c => Shown(c.transform));
+    }
+
+    // "Type.member": a live component of that type and one of its fields or methods.
+    static object Member(string target, out MemberInfo member)
+    {
+        int dot = target.LastIndexOf('.');
+        string type = target.Substring(0, dot), name = target.Substring(dot + 1);
+        Component owner = Live<MonoBehaviour>().LastOrDefault(c => c.GetType().Name == type || c.GetType().FullName == type);
+        if (owner == null) throw new Exception("no " + type + " on screen");
+        const BindingFlags all = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+        member = owner.GetType().GetMember(name, all).FirstOrDefault();
+        for (Type t = owner.GetType().BaseType; member == null && t != null; t = t.BaseType)
+            member = t.GetMember(name, all).FirstOrDefault();
+        if (member == null) throw new Exception(type + " has no " + name);
+        return owner;
+    }
+
+    static object Convert(string value, Type type)
+    {
+        if (type == typeof(bool)) return value == "true" || value == "on" || value == "1";
+        if (type.IsEnum) return Enum.Parse(type, value);
+        return System.Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
+    }
+
+    // One user action; returns what it printed.
+    public static string Do(string line)
+    {
+        output.Clear();
+        string[] words = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0) return "";
+        string arg = words.Length > 1 ? string.Join(" ", words.Skip(2)) : "";
+        try
+        {
+            switch (words[0])
+            {
+                case "type":
+                {
+                    object owner = Member(words[1], out MemberInfo field);
+                    ((InputField)((FieldInfo)field).GetValue(owner)).text = arg;
+                    break;
+                }
+                case "click":
+                {
+                    object owner = Member(words[1], out MemberInfo member);
+                    if (member is MethodInfo method)
+                    {
+                        ParameterInfo[] ps = method.GetParameters();
+                        method.Invoke(owner, ps.Length == 0 ? null : new[] { Convert(arg, ps[0].ParameterType) });
+                    }
+                    else
+                    {
+                        object value = ((FieldInfo)member).GetValue(owner);
+                        if (value is Toggle toggle) toggle.isOn = Convert(arg == "" ? "on" : arg, typeof(bool)).Equals(true);
+                        else if (value is Button button) button.onClick.Invoke();
+                        else if (value is Component c) c.GetComponent<Button>().onClick.Invoke();
+                        else ((GameObject)value).GetComponent<Button>().onClick.Invoke();
+                    }
+                    break;
+                }
+                case "tap":
+                {
+                    // The n-th button on screen whose object or label has that name.
+                    string[] parts = line.Trim().Substring(4).Split('#');
+                    int index = parts.Length > 1 ? int.Parse(parts[1]) : 0;
+                    Button button = Live<Button>().Where(b => b.name == parts[0].Trim() || b.GetComponentsInChildren<Text>(true).Any(t => t.text == parts[0].Trim())).ElementAt(index);
+                    button.onClick.Invoke();
+                    break;
+                }
+                case "press":
+                    EngineHost.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1]));
+                    break;
+                case "frames":
+                    EngineHost.RunFrames(int.Parse(words[1]));
+                    return "";
+                case "screen":
+                    Screen();
+                    return output.ToString();
+                case "quit":
+                    Environment.Exit(0);
+                    break;
+                default:
+                    output.AppendLine("unknown action: " + words[0]);
+                    return output.ToString();
+            }
+        }
+        catch (Exception e)
+        {
+            output.AppendLine("error: " + (e is TargetInvocationException && e.InnerException != null ? e.InnerException.Message : e.Message));
+        }
+        EngineHost.RunFrames(1);
+        EngineHost.RunUntilIdle();
+        return output.ToString();
+    }
+
+    // What a person would read: each open canvas with the texts shown on it.
+    static void Screen()
+    {
+        foreach (GameObject root in EngineHost.RootObjects.Where(r => r.activeSelf))
+        {
+            var texts = new List<string>();
+            foreach (Component c in root.GetComponentsInChildren<Component>(true).Where(c => Shown(c.transform)))
+            {
+                if (c is Text text && !string.IsNullOrEmpty(text.text)) texts.Add(text.text);
+                if (c is InputField input && !string.IsNullOrEmpty(input.text)) texts.Add("<" + input.text + ">");
+            }
+            if (texts.Count > 0 || root.GetComponentsInChildren<Canvas>(true).Any(c => c.gameObject == root))
+                output.AppendLine("[" + root.name + "] " + string.Join(" | ", texts));
+        }
+    }
+
+    public static int Main(string[] args)
+    {
+        string scene = args.Length > 0 ? args[0] : "main";
+        string data = args.Length > 1 ? args[1] : Path.Combine(Path.GetTempPath(), "garment-app");
+        EngineHost.Quiet = Environment.GetEnvironmentVariable("APP_LOG") == null;
+        Start(scene, data);
+        Console.Write(Do("screen"));
+        string line;
+        while (!EngineHost.QuitRequested && (line = Console.ReadLine()) != null)
+        {
+            string printed = Do(line);
+            if (EngineHost.QuitRequested) break;
+            Console.Write(printed);
+        }
+        return 0;
+    }
+}
