@@ -1,0 +1,72 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// Starts the backend stand-in on a free loopback port, points the app's host names at it, and
+// runs the example's scenes in a fresh data folder for each test.
+public sealed class BackendFixture : IDisposable
+{
+    public readonly BackendServer Server = new BackendServer(0);
+
+    public BackendFixture()
+    {
+        Server.Start();
+        Environment.SetEnvironmentVariable("APP_HOSTS", "www.server.example=" + Server.BaseUrl + ",www.catalogservice.example=" + Server.BaseUrl);
+    }
+
+    public void Dispose()
+    {
+        Server.Stop();
+    }
+}
+
+[CollectionDefinition("app")]
+public class AppCollection : ICollectionFixture<BackendFixture>
+{
+}
+
+[Collection("app")]
+public abstract class AppTest
+{
+    protected readonly BackendServer Server;
+    protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "app-tests", Guid.NewGuid().ToString("N"));
+    static int phones;
+
+    protected AppTest(BackendFixture backend)
+    {
+        Server = backend.Server;
+        EngineHost.Quiet = true;
+        Environment.SetEnvironmentVariable("PICKER_FILE", null);
+    }
+
+    protected string Do(string action)
+    {
+        return Host.Do(action);
+    }
+
+    protected string Screen()
+    {
+        return Host.Do("screen");
+    }
+
+    protected static string NewPhone()
+    {
+        return "139" + (DateTime.Now.Ticks / 10000 % 10000000).ToString("D7") + (phones++ % 10);
+    }
+
+    // Registers a new phone through the login scene, which then signs in and opens the main scene.
+    protected string Register(string phone, string password)
+    {
+        Host.Start("login", DataPath);
+        Do("click LoginController.OnRegisterNewUser");
+        Do("type LoginController.registerPhoneField " + phone);
+        Do("click LoginController.OnSendCodeResquest");
+        Do("type LoginController.registerCodeField " + Server.LastCode(phone));
+        Do("click LoginController.OnVerifyCode");
+        Do("type LoginController.newPasswordField " + password);
+        Do("type LoginController.newPasswordReField " + password);
+        Do("click LoginController.toggleDesigner on");
+        return Do("click LoginController.OnRegisterResetToServer");
+    }
+}
