@@ -222,6 +222,7 @@ namespace UnityEngine
         internal static bool Busy()
         {
             if (Volatile.Read(ref inFlight) > 0 || later.Count > 0 || asyncLoads.Any(a => a.allow) || pendingScene != null) return true;
+            if (behaviours.Any(mb => !mb.destroyed && mb.onEnabled && !mb.started)) return true;
             return coroutines.Any(c => !c.done && (c.wait is WWW || c.wait is Networking.UnityWebRequestAsyncOperation));
         }
 

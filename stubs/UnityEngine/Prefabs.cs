@@ -189,6 +189,12 @@ namespace UnityEngine
             if (!typeof(Object).IsAssignableFrom(ft)) return System.Convert.ChangeType(val, ft, CultureInfo.InvariantCulture);
             if (typeof(Texture).IsAssignableFrom(ft) || ft == typeof(Sprite)) return Resources.LoadAs(val, ft == typeof(Texture) ? typeof(Texture2D) : ft);
             if (ft == typeof(Material)) return new Material { name = val };
+            // "@UI/Items/X": a prefab template (for a component field, its root's component of that type).
+            if (val.StartsWith("@"))
+            {
+                var tpl = Resources.Load(val.Substring(1)) as GameObject ?? throw new ArgumentException("no prefab at '" + val + "'");
+                return ft == typeof(GameObject) || ft == typeof(Object) ? tpl : tpl.Find(ft) ?? Engine.AddComponent(tpl, ft, false);
+            }
             var path = val == "." ? "." : val.Trim('/');
             if (!map.TryGetValue(path, out var g))
             {
@@ -260,6 +266,9 @@ namespace UnityEngine
                     });
                 case GameObject g:
                     return Clone(g, parent, new Dictionary<Object, Object>());
+                case Component c when c.go.prefabText != null:
+                    var built = (GameObject)Instantiate(c.go, parent);
+                    return built.Find(c.GetType()) ?? built.Blank(c.GetType());
                 case Component c:
                     var map = new Dictionary<Object, Object>();
                     Clone(c.go, parent, map);
