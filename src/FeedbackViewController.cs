@@ -16,6 +16,7 @@ public class FeedbackViewController : ViewController
     #region Functions
     protected override void AfterViewLoad()
 	{
+		sceneController.SetCurrentView(GlobalConstant.UIName.FeedbackViewCanvas);
 		InitView();
 	}
 
