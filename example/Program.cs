@@ -58,7 +58,7 @@ ModelsManager : ModelsManager(modelPosition=ModelPosition)
 ModelPosition : RotateOnTouch
 Unimgpicker #Unimgpicker : Kakera.Unimgpicker
 -MainViewCanvas : Canvas
-MainViewCanvas/ClothImage : RawImage, FingerCtrl
+-MainViewCanvas/ClothImage : RawImage, FingerCtrl
 MainViewCanvas/RestoreButton : Button
 MainViewCanvas/RestoreButton/Text : Text(text=恢复)
 -MagazineViewCanvas : Canvas, MagazineViewController
@@ -87,12 +87,17 @@ MainViewCanvas/RestoreButton/Text : Text(text=恢复)
         return EngineHost.RootObjects.SelectMany(r => r.GetComponentsInChildren<T>(true)).Where(c => Shown(c.transform));
     }
 
-    // "Type.member": a live component of that type and one of its fields or methods.
+    // "Type.member" (or "Type#n.member", the n-th on screen): a live component of that type and
+    // one of its fields or methods.
     static object Member(string target, out MemberInfo member)
     {
         int dot = target.LastIndexOf('.');
         string type = target.Substring(0, dot), name = target.Substring(dot + 1);
-        Component owner = Live<MonoBehaviour>().LastOrDefault(c => c.GetType().Name == type || c.GetType().FullName == type);
+        int hash = type.IndexOf('#');
+        int index = hash < 0 ? -1 : int.Parse(type.Substring(hash + 1));
+        if (hash >= 0) type = type.Substring(0, hash);
+        var owners = Live<MonoBehaviour>().Where(c => c.GetType().Name == type || c.GetType().FullName == type).ToList();
+        Component owner = index < 0 ? owners.LastOrDefault() : owners.ElementAtOrDefault(index);
         if (owner == null) throw new Exception("no " + type + " on screen");
         const BindingFlags all = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
         member = owner.GetType().GetMember(name, all).FirstOrDefault();
@@ -123,7 +128,9 @@ MainViewCanvas/RestoreButton/Text : Text(text=恢复)
                 case "type":
                 {
                     object owner = Member(words[1], out MemberInfo field);
-                    ((InputField)((FieldInfo)field).GetValue(owner)).text = arg;
+                    object input = ((FieldInfo)field).GetValue(owner);
+                    if (input is Text label) label.text = arg;
+                    else ((InputField)input).text = arg;
                     break;
                 }
                 case "click":
@@ -132,7 +139,11 @@ MainViewCanvas/RestoreButton/Text : Text(text=恢复)
                     if (member is MethodInfo method)
                     {
                         ParameterInfo[] ps = method.GetParameters();
-                        method.Invoke(owner, ps.Length == 0 ? null : new[] { Convert(arg, ps[0].ParameterType) });
+                        // A component argument is named by a field of the same component.
+                        object value = ps.Length == 0 ? null : typeof(Component).IsAssignableFrom(ps[0].ParameterType)
+                            ? owner.GetType().GetField(arg, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner)
+                            : Convert(arg, ps[0].ParameterType);
+                        method.Invoke(owner, ps.Length == 0 ? null : new[] { value });
                     }
                     else
                     {
