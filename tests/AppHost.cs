@@ -55,6 +55,14 @@ public abstract class AppTest
         return "139" + (DateTime.Now.Ticks / 10000 % 10000000).ToString("D7") + (phones++ % 10);
     }
 
+    // A new user, signed in: the main scene with the template list open.
+    protected string SignedIn()
+    {
+        string phone = NewPhone();
+        Register(phone, "pass");
+        return phone;
+    }
+
     // Registers a new phone through the login scene, which then signs in and opens the main scene.
     protected string Register(string phone, string password)
     {
