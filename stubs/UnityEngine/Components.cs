@@ -124,15 +124,22 @@ namespace UnityEngine
     public class Renderer : Component
     {
         internal Material[] mats;
+        bool assigned; // materials set from outside are copied on the next read, so they stay this renderer's own
         public Material material
         {
-            get { if (mats == null || mats.Length == 0) mats = new[] { new Material { name = "Default-Material" } }; return mats[0]; }
-            set { if (mats == null || mats.Length == 0) mats = new[] { value }; else mats[0] = value; }
+            get { Own(); return mats[0]; }
+            set { if (mats == null || mats.Length == 0) mats = new[] { value }; else mats[0] = value; assigned = true; }
         }
         public Material[] materials
         {
-            get { if (mats == null) { var _ = material; } return (Material[])mats.Clone(); }
-            set => mats = (Material[])value?.Clone();
+            get { Own(); return (Material[])mats.Clone(); }
+            set { mats = (Material[])value?.Clone(); assigned = true; }
+        }
+        void Own()
+        {
+            if (mats == null || mats.Length == 0) mats = new[] { new Material { name = "Default-Material" } };
+            else if (assigned) mats = mats.Select(m => m == null ? null : new Material(m)).ToArray();
+            assigned = false;
         }
         internal override void OnCloned() { if (mats != null) mats = mats.Select(m => m == null ? null : new Material(m)).ToArray(); }
     }

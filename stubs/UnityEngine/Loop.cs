@@ -223,7 +223,8 @@ namespace UnityEngine
         {
             if (Volatile.Read(ref inFlight) > 0 || later.Count > 0 || asyncLoads.Any(a => a.allow) || pendingScene != null) return true;
             if (behaviours.Any(mb => !mb.destroyed && mb.onEnabled && !mb.started)) return true;
-            return coroutines.Any(c => !c.done && (c.wait is WWW || c.wait is Networking.UnityWebRequestAsyncOperation));
+            // A wait for the end of the frame counts too: Unity resumes it in the frame it began, this loop one frame later.
+            return coroutines.Any(c => !c.done && (c.wait is WWW || c.wait is Networking.UnityWebRequestAsyncOperation || c.wait is WaitForEndOfFrame));
         }
 
         internal static void Frame()

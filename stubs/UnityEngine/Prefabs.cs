@@ -31,7 +31,7 @@ namespace UnityEngine
         class Line
         {
             public string path, tag;
-            public bool inactive;
+            public bool inactive, complete;
             public List<(string type, List<(string key, string val)> binds)> comps = new List<(string, List<(string, string)>)>();
         }
 
@@ -63,6 +63,7 @@ namespace UnityEngine
                 string left = colon < 0 ? s : s.Substring(0, colon).Trim(), right = colon < 0 ? "" : s.Substring(colon + 1);
                 var line = new Line();
                 if (left.StartsWith("-")) { line.inactive = true; left = left.Substring(1).Trim(); }
+                if (left.StartsWith("!")) { line.complete = true; left = left.Substring(1).Trim(); }
                 int hash = left.IndexOf('#');
                 if (hash >= 0) { line.tag = left.Substring(hash + 1).Trim(); left = left.Substring(0, hash).Trim(); }
                 line.path = left == "." ? "." : left.StartsWith("./") ? left.Substring(2).Trim('/') : left.Trim('/');
@@ -139,6 +140,8 @@ namespace UnityEngine
                 if (line.tag != null) g.tag = line.tag;
                 if (line.inactive) g.self = false;
             }
+            // A line marked "!" (e.g. "!. : X"): the tree is complete, so its objects answer no blank components.
+            if (lines.Any(l => l.complete)) foreach (var g in map.Values) g.described = false;
             var binds = new List<(Component, List<(string, string)>)>();
             foreach (var line in lines)
                 foreach (var (typeName, b) in line.comps)
@@ -186,6 +189,17 @@ namespace UnityEngine
             }
             if (ft == typeof(string)) return val;
             if (ft.IsEnum) return Enum.Parse(ft, val, true);
+            // A [Serializable] class item: "field=value;field=value".
+            if (ft.IsClass && ft.IsSerializable && !typeof(Object).IsAssignableFrom(ft))
+            {
+                var o = Activator.CreateInstance(ft);
+                foreach (var kv in val.Split(';').Select(s => s.Split(new[] { '=' }, 2)))
+                {
+                    var f = ft.GetField(kv[0].Trim());
+                    f.SetValue(o, Convert(f.FieldType, kv[1].Trim(), map, roots));
+                }
+                return o;
+            }
             if (!typeof(Object).IsAssignableFrom(ft)) return System.Convert.ChangeType(val, ft, CultureInfo.InvariantCulture);
             if (typeof(Texture).IsAssignableFrom(ft) || ft == typeof(Sprite)) return Resources.LoadAs(val, ft == typeof(Texture) ? typeof(Texture2D) : ft);
             if (ft == typeof(Material)) return new Material { name = val };
