@@ -79,6 +79,8 @@ public partial class BackendServer
     public List<Dictionary<string, string>> Feedbacks { get; } = new List<Dictionary<string, string>>();
 
     public string LastCode(string phone) { lock (gate) return codes.TryGetValue(phone, out var c) ? c : null; }
+    public int LastOrderId { get { lock (gate) return orders.Last().id; } }
+    public int LastPurchaseId { get { lock (gate) return purchases.Last().id; } }
 
     public void MarkOrderPaid(int orderId)
     {
@@ -191,6 +193,8 @@ public partial class BackendServer
             downloadTheChannels = r["downloadTheChannels"] ?? "", userFrom = r["userFrom"] ?? ""
         };
         users.Add(user);
+        // Each user's default fabric category has id 0: fabrics saved without one go there, and the app keeps it undeletable.
+        menus.Add(new FabricMenu { id = 0, isDef = 1, userId = user.id, typeName = "默认" });
         return Ok(null);
     }
 
