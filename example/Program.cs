@@ -54,14 +54,16 @@ Main Camera #MainCamera : Camera
 ScreenShotCamera : Camera
 Directional Light : Light
 SceneController : SceneController(mainViewCanvas=MainViewCanvas, magazineViewCanvas=MagazineViewCanvas, clothRawImage=MainViewCanvas/ClothImage, restoreButton=MainViewCanvas/RestoreButton, screenShotCamera=ScreenShotCamera, magazineScreenShotCamera=ScreenShotCamera, mainLight=Directional Light)
-ModelsManager : ModelsManager(modelPosition=ModelPosition)
+ModelsManager : ModelsManager(modelPosition=ModelPosition, models=prefab=@Models/Dress;defaultTexture=textures/dress|prefab=@Models/Underwear;defaultTexture=textures/underwear)
 ModelPosition : RotateOnTouch
 Unimgpicker #Unimgpicker : Kakera.Unimgpicker
 -MainViewCanvas : Canvas
 -MainViewCanvas/ClothImage : RawImage, FingerCtrl
 MainViewCanvas/RestoreButton : Button
 MainViewCanvas/RestoreButton/Text : Text(text=恢复)
--MagazineViewCanvas : Canvas, MagazineViewController
+-MagazineViewCanvas : Canvas, MagazineViewController(newMagazineCanvas=MagazineViewCanvas/NewMagazine)
+-MagazineViewCanvas/NewMagazine : MGScreenShotCtrl(magazineText=MagazineViewCanvas/NewMagazine/Title)
+MagazineViewCanvas/NewMagazine/Title : Text
 ",
     };
 

@@ -841,13 +841,14 @@ public class ModelsManager : MonoBehaviour
     /// </summary>
     public IDictionary<string, Texture> GetModelTexturesForMagazine(int modelId) 
     {
-        Renderer[] renderers = modelPool[modelId].GetComponentsInChildren<Renderer>();
+        // The magazine view hides the model first, so its inactive tree is searched for the shown parts.
+        Renderer[] renderers = modelPool[modelId].GetComponentsInChildren<Renderer>(true);
         IDictionary<string, Texture> textures = new Dictionary<string, Texture>();
         if (renderers != null)
         {
             for (int i = 0; i < renderers.Length; i++)
             {
-                if (renderers[i].materials.Length > 0 
+                if (renderers[i].gameObject.activeSelf && renderers[i].materials.Length > 0 
                     && renderers[i].material != null
                     && renderers[i].material.mainTexture != null
                     && renderers[i].gameObject.tag != "yaodai"
