@@ -166,6 +166,7 @@ public class SceneController : MonoBehaviour
         ObserverNotificationCenter.Instance.AddObserver(this, "OnLoadPersonalCenter", OnOpenVipCenter);
         ObserverNotificationCenter.Instance.AddObserver(this, "InitView", InitView);
         ObserverNotificationCenter.Instance.AddObserver(this, "ChangeDirection", ChangeDirection);
+        LoadMainView();
         StartCoroutine(Get2DCategory());
     }
 
@@ -256,11 +257,13 @@ public class SceneController : MonoBehaviour
         {
             AfterViewLoad();
         }
+        // The closing view still hears AfterViewLoad and names itself; the main view has no controller to follow it.
+        if (viewUIName == GlobalConstant.UIName.MainViewCanvas) m_curView = viewUIName;
     }
 
     /// <summary>
     /// The current view is closed before the new one opens; MainViewCanvas is never closed here
-    /// and, when requested, is activated and becomes m_curView.
+    /// and, when requested, is only activated without becoming m_curView.
     /// </summary>
     public void SwitchToView(string viewUIName)
     {
@@ -285,7 +288,6 @@ public class SceneController : MonoBehaviour
         else if (viewUIName == GlobalConstant.UIName.MainViewCanvas)
         {
             mainViewCanvas.gameObject.SetActive(true);
-            m_curView = GlobalConstant.UIName.MainViewCanvas;
         }
     }
 
@@ -430,8 +432,8 @@ public class SceneController : MonoBehaviour
         }
         else
         {
-            LoadAppView(GlobalConstant.UIName.DetailsCanvas);
             SetActiveMainView(true);
+            LoadAppView(GlobalConstant.UIName.DetailsCanvas);
             SetRestoreButtonActive(true);
         }
     }
@@ -506,8 +508,8 @@ public class SceneController : MonoBehaviour
 
     public void OnLoadUnderwearDetails()
     {
-        LoadAppView(GlobalConstant.UIName.UnderwearViewCanvas);
         SetActiveMainView(true);
+        LoadAppView(GlobalConstant.UIName.UnderwearViewCanvas);
         SetRestoreButtonActive(true);
     }
 
@@ -554,6 +556,7 @@ public class SceneController : MonoBehaviour
 
     void Show2DModel()
     {
+        LoadMainView();
         StartCoroutine(loadMainTex());
     }
 
@@ -579,6 +582,7 @@ public class SceneController : MonoBehaviour
         // proportions stay matched; e.g. value 2, model 1000x2000, fabric size 50x100 gives y =
         // 2*2000/100*50/1000 = 1. A zero sizeHeight makes Y infinite.
         clothRawImage.material.SetTextureScale("_FabTex", new Vector2(value, value * Player.Instance.cur2DModel.height / Player.Instance.curFabricData.sizeHeight * Player.Instance.curFabricData.sizeWidth / Player.Instance.cur2DModel.width));
+        ObserverNotificationCenter.Instance.PostNotify("ChangeDistance", value);
     }
 
 
