@@ -77,7 +77,7 @@ public partial class BackendServer
         {
             TcpClient client;
             try { client = listener.AcceptTcpClient(); } catch { break; }
-            ThreadPool.QueueUserWorkItem(_ => Serve(client));
+            new Thread(() => Serve(client)) { IsBackground = true }.Start();
         }
     }
 
