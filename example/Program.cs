@@ -162,7 +162,7 @@ MagazineViewCanvas/NewMagazine/Title : Text
                     // The n-th button on screen whose object or label has that name.
                     string[] parts = line.Trim().Substring(4).Split('#');
                     int index = parts.Length > 1 ? int.Parse(parts[1]) : 0;
-                    Button button = Live<Button>().Where(b => b.name == parts[0].Trim() || b.GetComponentsInChildren<Text>(true).Any(t => t.text == parts[0].Trim())).ElementAt(index);
+                    Button button = Live<Button>().Where(b => IsCanvas(Root(b.transform))).Where(b => b.name == parts[0].Trim() || b.GetComponentsInChildren<Text>(true).Any(t => t.text == parts[0].Trim())).ElementAt(index);
                     button.onClick.Invoke();
                     break;
                 }
@@ -192,10 +192,22 @@ MagazineViewCanvas/NewMagazine/Title : Text
         return output.ToString();
     }
 
+    static GameObject Root(Transform t)
+    {
+        while (t.parent != null) t = t.parent;
+        return t.gameObject;
+    }
+
+    // Only what sits on a canvas is drawn.
+    static bool IsCanvas(GameObject root)
+    {
+        return root.GetComponentsInChildren<Canvas>(true).Any(c => c.gameObject == root);
+    }
+
     // What a person would read: each open canvas with the texts shown on it.
     static void Screen()
     {
-        foreach (GameObject root in EngineHost.RootObjects.Where(r => r.activeSelf))
+        foreach (GameObject root in EngineHost.RootObjects.Where(r => r.activeSelf && IsCanvas(r)))
         {
             var texts = new List<string>();
             foreach (Component c in root.GetComponentsInChildren<Component>(true).Where(c => Shown(c.transform)))
@@ -203,8 +215,7 @@ MagazineViewCanvas/NewMagazine/Title : Text
                 if (c is Text text && !string.IsNullOrEmpty(text.text)) texts.Add(text.text);
                 if (c is InputField input && !string.IsNullOrEmpty(input.text)) texts.Add("<" + input.text + ">");
             }
-            if (texts.Count > 0 || root.GetComponentsInChildren<Canvas>(true).Any(c => c.gameObject == root))
-                output.AppendLine("[" + root.name + "] " + string.Join(" | ", texts));
+            output.AppendLine("[" + root.name + "] " + string.Join(" | ", texts));
         }
     }
 
