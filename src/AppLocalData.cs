@@ -145,26 +145,36 @@ public class AppLocalData : MonoBehaviour
         ResourcesHelper.LoadAllUserTexture(AppLocalData.userIconImageSavePath);
     }
 
-    //读取json文件
-    static string ReadJsonFile(string filePath)
+    //读取json文件到holder，没有数据时返回false
+    static bool ReadJsonFile(string filePath, object holder)
     {
+        string dataAsJson = string.Empty;
         if (Application.platform == RuntimePlatform.Android)
         {
             WWW www = new WWW(filePath);
             while (!www.isDone) { }
-            return www.text;
+            dataAsJson = www.text;
         }
-        return File.Exists(filePath) ? File.ReadAllText(filePath) : string.Empty;
+        else if (File.Exists(filePath))
+            dataAsJson = File.ReadAllText(filePath);
+        if (dataAsJson == string.Empty)
+            return false;
+        JsonUtility.FromJsonOverwrite(dataAsJson, holder);
+        return true;
+    }
+
+    //将holder写入persistentDataPath下的json文件
+    static void WriteJsonFile(string fileName, object holder)
+    {
+        File.WriteAllText(Path.Combine(Application.persistentDataPath, fileName), JsonUtility.ToJson(holder, true));
     }
 
     //加载分类数据
     public static void LoadCategoryData()
     {
         categoryData.Clear();
-        string dataAsJson = ReadJsonFile(Path.Combine(Application.streamingAssetsPath, categoryDataFileName));
-        if (dataAsJson != string.Empty)
+        if (ReadJsonFile(Path.Combine(Application.streamingAssetsPath, categoryDataFileName), jsonCategoryData))
         {
-            JsonUtility.FromJsonOverwrite(dataAsJson, jsonCategoryData);
             foreach (CategoryData item in jsonCategoryData.category)
             {
                 categoryData.Add(item.id, item);
@@ -176,10 +186,8 @@ public class AppLocalData : MonoBehaviour
     public static void LoadClothItemData()
     {
         clothItemsData.Clear();
-        string dataAsJson = ReadJsonFile(Path.Combine(Application.streamingAssetsPath, clothItemsDataFileName));
-        if (dataAsJson != string.Empty)
+        if (ReadJsonFile(Path.Combine(Application.streamingAssetsPath, clothItemsDataFileName), jsonClothItems))
         {
-            JsonUtility.FromJsonOverwrite(dataAsJson, jsonClothItems);
             foreach (ElementData item in jsonClothItems.clothElements)
             {
                 clothItemsData.Add(item.elementid, item);
@@ -217,10 +225,8 @@ public class AppLocalData : MonoBehaviour
     void LoadDefaultMaterialFmlData()
     {
         fmlDefaultMaterialData.Clear();
-        string dataAsJson = ReadJsonFile(Path.Combine(Application.streamingAssetsPath, fmlDataFileName));
-        if (dataAsJson != string.Empty)
+        if (ReadJsonFile(Path.Combine(Application.streamingAssetsPath, fmlDataFileName), jsonfmlDefaultMaterial))
         {
-            JsonUtility.FromJsonOverwrite(dataAsJson, jsonfmlDefaultMaterial);
             foreach (MaterialFmlData item in jsonfmlDefaultMaterial.materialFML)
             {
                 fmlDefaultMaterialData.Add(item.elementid, item);
@@ -231,10 +237,8 @@ public class AppLocalData : MonoBehaviour
     void LoadMaterialFmlData()
     {
         fmlMaterialData.Clear();
-        string dataAsJson = ReadJsonFile(Path.Combine(Application.persistentDataPath, fmlDataFileName));
-        if (dataAsJson != string.Empty)
+        if (ReadJsonFile(Path.Combine(Application.persistentDataPath, fmlDataFileName), jsonfmlMaterial))
         {
-            JsonUtility.FromJsonOverwrite(dataAsJson, jsonfmlMaterial);
             foreach (MaterialFmlData item in jsonfmlMaterial.materialFML)
             {
                 fmlMaterialData.Add(item.elementid, item);
@@ -246,10 +250,8 @@ public class AppLocalData : MonoBehaviour
     void LoadDesignsData()
     {
         designData.Clear();
-        string dataAsJson = ReadJsonFile(Path.Combine(Application.persistentDataPath, designsDataFileName));
-        if (dataAsJson != string.Empty)
+        if (ReadJsonFile(Path.Combine(Application.persistentDataPath, designsDataFileName), jsonDesigns))
         {
-            JsonUtility.FromJsonOverwrite(dataAsJson, jsonDesigns);
             foreach (DesignData item in jsonDesigns.designs)
             {
                 designData.Add(item.idDesign, item);
@@ -273,10 +275,8 @@ public class AppLocalData : MonoBehaviour
     void LoadModelsData()
     {
         modelsData.Clear();
-        string dataAsJson = ReadJsonFile(Path.Combine(Application.streamingAssetsPath, modelsDataFileName));
-        if (dataAsJson != string.Empty)
+        if (ReadJsonFile(Path.Combine(Application.streamingAssetsPath, modelsDataFileName), jsonModelData))
         {
-            JsonUtility.FromJsonOverwrite(dataAsJson, jsonModelData);
             foreach (ModelData item in jsonModelData.models)
             {
                 modelsData.Add(item.ModelId, item);
@@ -292,7 +292,7 @@ public class AppLocalData : MonoBehaviour
         {
             jsonDesigns.designs.Add(entry.Value);
         }
-        File.WriteAllText(Path.Combine(Application.persistentDataPath, designsDataFileName), JsonUtility.ToJson(jsonDesigns, true));
+        WriteJsonFile(designsDataFileName, jsonDesigns);
     }
 
     //添加材料菜单栏
@@ -315,7 +315,7 @@ public class AppLocalData : MonoBehaviour
         {
             jsonfmlMaterial.materialFML.Add(entry.Value);
         }
-        File.WriteAllText(Path.Combine(Application.persistentDataPath, fmlDataFileName), JsonUtility.ToJson(jsonfmlMaterial, true));
+        WriteJsonFile(fmlDataFileName, jsonfmlMaterial);
     }
 
     //保存默认菜单栏
