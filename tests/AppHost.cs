@@ -63,6 +63,17 @@ public abstract class AppTest
         return phone;
     }
 
+    // On FabricCanvas the user adds the picture as a fabric: add view, photo picker, save.
+    protected void AddFabric(string picture)
+    {
+        Environment.SetEnvironmentVariable("PICKER_FILE", picture);
+        Do("click FabricViewController.OnAddFabricClick");
+        Do("click AddFabricController.OnAddFabricBttn");
+        Do("click SelcetPhotoController.OnPressShowPicker");
+        Environment.SetEnvironmentVariable("PICKER_FILE", null);
+        Do("click AddFabricController.OnKeepChange");
+    }
+
     // Registers a new phone through the login scene, which then signs in and opens the main scene.
     protected string Register(string phone, string password)
     {

@@ -42,11 +42,7 @@ public class DesignTests : AppTest
     {
         string png = Path.Combine(DataPath, "silk.png");
         File.WriteAllBytes(png, new Texture2D(40, 20).EncodeToPNG());
-        System.Environment.SetEnvironmentVariable("PICKER_FILE", png);
-        Do("click FabricViewController.OnAddFabricClick");
-        Do("click AddFabricController.OnAddFabricBttn");
-        Do("click SelcetPhotoController.OnPressShowPicker");
-        Do("click AddFabricController.OnKeepChange");
+        AddFabric(png);
     }
 
     // A design saved by an earlier run, showing one part of a model.

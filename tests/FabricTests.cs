@@ -36,15 +36,9 @@ public class FabricTests : AppTest
         return file;
     }
 
-    // The user adds the picture as a fabric: add view, photo picker, save.
     void AddFabric()
     {
-        Environment.SetEnvironmentVariable("PICKER_FILE", Picture());
-        Do("click FabricViewController.OnAddFabricClick");
-        Do("click AddFabricController.OnAddFabricBttn");
-        Do("click SelcetPhotoController.OnPressShowPicker");
-        Environment.SetEnvironmentVariable("PICKER_FILE", null);
-        Do("click AddFabricController.OnKeepChange");
+        AddFabric(Picture());
     }
 
     // A call to the server as the signed-in user, from elsewhere than this app.
