@@ -224,14 +224,17 @@ MagazineViewCanvas/NewMagazine/Title : Text
         string scene = args.Length > 0 ? args[0] : "main";
         string data = args.Length > 1 ? args[1] : Path.Combine(Path.GetTempPath(), "garment-app");
         EngineHost.Quiet = Environment.GetEnvironmentVariable("APP_LOG") == null;
+        // What the scripts write to the console is log, not screen.
+        TextWriter screen = Console.Out;
+        Console.SetOut(Console.Error);
         Start(scene, data);
-        Console.Write(Do("screen"));
+        screen.Write(Do("screen"));
         string line;
         while (!EngineHost.QuitRequested && (line = Console.ReadLine()) != null)
         {
             string printed = Do(line);
             if (EngineHost.QuitRequested) break;
-            Console.Write(printed);
+            screen.Write(printed);
         }
         return 0;
     }
