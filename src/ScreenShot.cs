@@ -19,8 +19,17 @@ public static class ScreenShot
 
     public static void TakeScreenShot(string folder, string name, int width, int height, Camera camera)
     {
-        // The camera's image at the asked size.
+        // The camera renders into a texture of the asked size, which is read back.
+        RenderTexture rt = new RenderTexture(width, height, 24);
+        camera.targetTexture = rt;
+        camera.Render();
+        RenderTexture.active = rt;
         LastScreenShot = new Texture2D(width, height);
+        LastScreenShot.ReadPixels(new Rect(0, 0, width, height), 0, 0);
+        LastScreenShot.Apply();
+        camera.targetTexture = null;
+        RenderTexture.active = null;
+        UnityEngine.Object.Destroy(rt);
         LastScreenShot.name = name;
         string dir = System.IO.Path.Combine(Application.persistentDataPath, folder);
         Directory.CreateDirectory(dir);

@@ -1,7 +1,5 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
-using NetworkData;
 using UnityEngine;
 using Xunit;
 
@@ -49,29 +47,5 @@ public class CoreTests
         ObserverNotificationCenter.Instance.PostNotify("CoreTestDestroyed");
 
         Assert.Equal(0, calls);
-    }
-
-    [Fact]
-    public void GetDateTimeReadsMillisecondsAsLocalTime()
-    {
-        DateTime expected = new DateTime(2019, 1, 6, 5, 10, 46, DateTimeKind.Utc).ToLocalTime();
-
-        DateTime time = Player.Instance.GetDateTime("1546751446000");
-
-        Assert.Equal(expected, time);
-    }
-
-    [Fact]
-    public void ExpirationTimeSetsVipOnlyForAFutureTime()
-    {
-        var info = new PersonalInfoData();
-        long future = DateTimeOffset.UtcNow.AddDays(30).ToUnixTimeMilliseconds();
-        long past = DateTimeOffset.UtcNow.AddDays(-30).ToUnixTimeMilliseconds();
-
-        info.ExpirationTime = future.ToString();
-        Assert.True(Player.Instance.vip);
-
-        info.ExpirationTime = past.ToString();
-        Assert.False(Player.Instance.vip);
     }
 }

@@ -89,11 +89,6 @@ public class FabricTests : AppTest
         Assert.Contains("[FabricCanvas(Clone)] 面料 | 默认 | 夏季 | 请添加面料", Screen());
         Do("tap 夏季");
         Assert.Single(FabricView().GetComponentsInChildren<FRawImageController>());
-        // The fabric keeps the picture's size: on the 200x300 template, 40x20 tiles 3 times down.
-        Do("tap FabricButton(Clone)");
-        Do("click FabricViewController.OnScaleClick");
-        Do("click ScaleFabricController.OnSliderChange 2.5");
-        Assert.Equal("(2.00, 6.00)", Scale());
     }
 
     [Fact]

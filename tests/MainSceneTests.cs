@@ -92,7 +92,7 @@ public class MainSceneTests : AppTest
         Assert.Contains("[StyleViewCanvas(Clone)]", Screen());
 
         string reply = Encoding.UTF8.GetString(new System.Net.WebClient().UploadValues(Server.BaseUrl + "/appPurchaseTimeSyrevik/save",
-            new NameValueCollection { { "token", PlayerPrefs.GetString("Token") }, { "priceId", "11" } }));
+            new NameValueCollection { { "token", PlayerPrefs.GetString("Token") }, { "id", "11" } }));
         Server.MarkMembershipPaid(int.Parse(Regex.Match(reply, "\"id\":(\\d+)").Groups[1].Value));
         Host.Start("login", DataPath);
         Do("type LoginController.loginPhoneField " + phone);

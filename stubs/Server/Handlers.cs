@@ -55,7 +55,7 @@ namespace BackendStandIn
     {
         public List<JObject> categories = new List<JObject>();
         public List<Template> templates = new List<Template>();
-        public List<MemberPrice> memberPrices = new List<MemberPrice>(), memberPricesFirst = new List<MemberPrice>();
+        public List<MemberPrice> memberPrices = new List<MemberPrice>();
     }
 }
 
@@ -123,7 +123,6 @@ public partial class BackendServer
         routes["/appuser/resetPassByCode"] = ResetPassword;
         routes["/appuser/login"] = Login;
         routes["/appuser/appUpdate"] = r => Need(r) ?? UpdateUser(r);
-        routes["/appuser/appInfo"] = r => Ok(new { version = "1.0.0", downloadUrl = "", content = "" });
         routes["/file/upload"] = Upload;
         routes["/feedBack/save"] = SaveFeedback;
         routes["/config/info"] = r => r["id"] == "14"
@@ -137,11 +136,8 @@ public partial class BackendServer
         routes["/app3dFlowerMyUpload/save"] = r => Need(r) ?? SaveFabric(r);
         routes["/app3dFlowerMyUpload/update"] = r => Need(r) ?? UpdateFabric(r);
         routes["/template2d/list"] = r => Ok(Paged(r, data.templates.Where(t => string.IsNullOrEmpty(r["genre2"]) || t.genre2 == Int(r["genre2"])).Select(t => TemplateJson(r, t)).ToList()));
-        routes["/template2d/ownList"] = r => Need(r) ?? Ok(Paged(r, data.templates.Where(t => Owns(r.User, t)).Select(t => TemplateJson(r, t)).ToList()));
-        routes["/template2d/compose"] = r => Compose(r, 1);
-        routes["/template2d/composeHD"] = r => Compose(r, 2);
+        routes["/template2d/compose"] = Compose;
         routes["/app3dTheMemberPriceSyrevik/list"] = r => Ok(data.memberPrices);
-        routes["/app3dTheMemberPriceSendTimeSyrevik/list"] = r => Ok(data.memberPricesFirst);
         routes["/appPurchaseTimeSyrevik/save"] = r => Need(r) ?? BuyMembership(r);
         routes["/appPurchaseTimeSyrevik/info"] = r => Need(r) ?? MembershipInfo(r);
         routes["/template2dIndentMain/create"] = r => Need(r) ?? CreateOrder(r);
@@ -266,14 +262,13 @@ public partial class BackendServer
         return Ok(FileUrl(r, StoreFile(f.Data, f.FileName)));
     }
 
-    // GET /files/<id>.<ext> and /file/download?url=<a /files/ URL>; a query such as
+    // GET /files/<id>.<ext>; a query such as
     // ?x-oss-process=... is ignored. Returns false when the path is not a file path.
     bool ServeFile(Request r, out byte[] bytes, out string type)
     {
         bytes = null; type = null;
         int id;
         if (r.Path.StartsWith("/files/", StringComparison.OrdinalIgnoreCase)) id = FileId(r.Path);
-        else if (r.Path.Equals("/file/download", StringComparison.OrdinalIgnoreCase)) id = FileId(r["url"]);
         else return false;
         if (files.TryGetValue(id, out var f))
         {
@@ -345,11 +340,9 @@ public partial class BackendServer
         return Ok(null);
     }
 
-    // With a page field: {hasPreviousPage, hasNextPage, pages, pageNum, pageSize, total, list};
-    // without: the plain list (MainCtrl's calls).
+    // {hasPreviousPage, hasNextPage, pages, pageNum, pageSize, total, list}
     static object Paged<T>(Request r, List<T> all)
     {
-        if (string.IsNullOrEmpty(r["page"])) return all;
         int page = Math.Max(1, Int(r["page"])), size = Int(r["pageSize"]) > 0 ? Int(r["pageSize"]) : 10;
         int pages = (all.Count + size - 1) / size;
         return new
@@ -370,13 +363,13 @@ public partial class BackendServer
         backgroudImage = FileUrl(r, t.bgFile), t.width, t.height, t.userType, have = Owns(r.User, t), t.price
     };
 
-    object Compose(Request r, int scale)
+    object Compose(Request r)
     {
         var t = data.templates.FirstOrDefault(x => x.id == Int(r["templateId"]));
         if (t == null) return Fail("模板不存在");
         if (!files.TryGetValue(FileId(r["imageUrl"]), out var fabric)) return Fail("面料图片不存在");
         byte[] png;
-        try { png = ComposeImage(t, fabric.Data, Float(r["ratio"]), Float(r["rotateX"]), Float(r["rotateY"]), scale); }
+        try { png = ComposeImage(t, fabric.Data, Float(r["ratio"]), Float(r["rotateX"]), Float(r["rotateY"])); }
         catch (Exception) { return Fail("面料图片无法读取"); }
         return Ok(FileUrl(r, StoreFile(png, "compose.png")));
     }
@@ -438,8 +431,7 @@ public partial class BackendServer
 
     object BuyMembership(Request r)
     {
-        var priceId = Int(r["priceId"] ?? r["id"]);
-        var price = data.memberPrices.Concat(data.memberPricesFirst).FirstOrDefault(p => p.id == priceId);
+        var price = data.memberPrices.FirstOrDefault(p => p.id == Int(r["id"]));
         if (price == null) return Fail("价格不存在");
         var p = new Purchase
         {

@@ -81,17 +81,17 @@ public partial class BackendServer
 
     // The fabric is scaled by ratio (one tile = fabric size x ratio, template pixels), tiled from an
     // offset of rotateX/rotateY tiles (fractional part), and laid over the background wherever the
-    // garment image is opaque. scale 2 draws everything twice as large (composeHD).
-    byte[] ComposeImage(Template t, byte[] fabricBytes, float ratio, float rotateX, float rotateY, int scale)
+    // garment image is opaque.
+    byte[] ComposeImage(Template t, byte[] fabricBytes, float ratio, float rotateX, float rotateY)
     {
-        int w = t.width * scale, h = t.height * scale;
+        int w = t.width, h = t.height;
         if (ratio <= 0 || float.IsNaN(ratio) || float.IsInfinity(ratio)) ratio = 1;
         using (var bg = Load(files[t.bgFile].Data, w, h))
         using (var mask = Load(files[t.clotheFile].Data, w, h))
         using (var fabric = Load(fabricBytes, 0, 0))
         using (var layer = new Bitmap(w, h, PixelFormat.Format32bppArgb))
         {
-            float tw = Math.Max(4f, fabric.Width * ratio * scale), th = Math.Max(4f, fabric.Height * ratio * scale);
+            float tw = Math.Max(4f, fabric.Width * ratio), th = Math.Max(4f, fabric.Height * ratio);
             float x0 = -Frac(rotateX) * tw, y0 = -Frac(rotateY) * th;
             using (var g = Graphics.FromImage(layer))
                 for (float y = y0; y < h; y += th)

@@ -49,10 +49,10 @@ public partial class BackendServer
     public int Port { get; private set; }
     public string BaseUrl => "http://127.0.0.1:" + Port;
 
-    public BackendServer(int port, string dataPath = null)
+    public BackendServer(int port)
     {
         Port = port;
-        LoadData(dataPath ?? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json"));
+        LoadData(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json"));
     }
 
     public void Start()

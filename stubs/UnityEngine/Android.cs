@@ -6,9 +6,8 @@ namespace UnityEngine
 {
     public static class AndroidPlugins
     {
-        public const string CancelMessage = "用户取消支付";
-        // Set by a test to make the next WeChat/Alipay call answer this instead of the cancel message.
-        public static string NextPayResult;
+        // WeChat Pay and Alipay always answer that nothing was paid.
+        const string CancelMessage = "用户取消支付";
 
         internal static bool Known(string cls) =>
             cls == Picker || cls == Wechat || cls == Alipay || cls == "com.unity3d.player.UnityPlayer" ||
@@ -39,11 +38,7 @@ namespace UnityEngine
         internal static void Call(AndroidJavaObject o, string method)
         {
             if ((o.cls == Wechat && method == "WXPay") || (o.cls == Alipay && method == "Alipay"))
-            {
-                var result = NextPayResult ?? CancelMessage;
-                NextPayResult = null;
-                Send(o.target, "PayResult", result);
-            }
+                Send(o.target, "PayResult", CancelMessage);
         }
     }
 

@@ -153,6 +153,8 @@ namespace UnityEngine
     {
         internal float fov = 60;
         public float fieldOfView { get => fov; set => fov = value; }
+        public RenderTexture targetTexture { get; set; }
+        public void Render() { }
         public static Camera main
         {
             get

@@ -42,16 +42,12 @@ namespace UnityEngine
     {
         static string dataPath;
         public static Action<string> SceneBuilder;
-        public static float DeltaTime { get; set; } = 0.02f;
+        public static float DeltaTime { get; } = 0.02f;
         public static bool Quiet { get; set; }
         public static bool QuitRequested => Engine.quit;
         public static IEnumerable<GameObject> RootObjects => Engine.Roots().ToList();
 
-        public static string DataPath
-        {
-            get => dataPath ?? (dataPath = FindDataPath());
-            set => dataPath = value;
-        }
+        public static string DataPath => dataPath ?? (dataPath = FindDataPath());
 
         static string FindDataPath()
         {
@@ -67,7 +63,7 @@ namespace UnityEngine
             Engine.objects.Clear(); Engine.behaviours.Clear(); Engine.coroutines.Clear(); Engine.pendingDestroy.Clear();
             Engine.later.Clear(); Engine.asyncLoads.Clear(); Engine.pendingScene = null; Engine.quit = false; Engine.building = null; Engine.settling = 0;
             Input.keys.Clear(); Input.nextKeys.Clear(); Input.touches = Input.nextTouches = new Touch[0];
-            PlayerPrefs.cache = null; Resources.cache.Clear(); AndroidPlugins.NextPayResult = null;
+            PlayerPrefs.cache = null; Resources.cache.Clear();
             Application.persistent = persistentDataPath;
             if (persistentDataPath != null) Directory.CreateDirectory(persistentDataPath);
         }

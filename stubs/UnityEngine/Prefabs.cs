@@ -387,10 +387,7 @@ namespace UnityEngine
                 if (t == typeof(GameObject)) return null;
             }
             var img = imageExts.Select(e => FindPath(path + e, false)).FirstOrDefault(f => f != null);
-            if (img != null) return Image(img, t);
-            if (t == typeof(Texture2D) || t == typeof(Texture)) return Texture2D.Blank(Path.GetFileName(path));
-            if (t == typeof(Sprite)) return Sprite.Of(Texture2D.Blank(Path.GetFileName(path)));
-            return null;
+            return img != null ? Image(img, t) : null;
         }
 
         static Object Image(string file, Type t)

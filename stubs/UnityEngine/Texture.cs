@@ -58,11 +58,37 @@ namespace UnityEngine
             }
         }
 
+        // Copies a block of the active render texture, x and y counted from the bottom as in Unity.
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+            var rt = RenderTexture.active;
+            for (int y = 0; y < (int)source.height; y++)
+                for (int x = 0; x < (int)source.width; x++)
+                {
+                    int sx = (int)source.x + x, sy = (int)source.y + y, dx = destX + x, dy = destY + y;
+                    if (sx < rt.w && sy < rt.h && dx < w && dy < h)
+                        argb[(h - 1 - dy) * w + dx] = rt.argb[(rt.h - 1 - sy) * rt.w + sx];
+                }
+        }
+
         public void Apply() { }
         public void Compress(bool highQuality) { }
 
         // For the host: the pixel at (x, y), y counted from the bottom as in Unity.
         public Color GetPixel(int x, int y) => Color.FromArgb(argb[(h - 1 - Math.Min(Math.Max(y, 0), h - 1)) * w + Math.Min(Math.Max(x, 0), w - 1)]);
+    }
+
+    // A camera's target. There is no renderer, so what a camera renders into it stays blank.
+    public class RenderTexture : Texture
+    {
+        internal int[] argb;
+        public static RenderTexture active;
+
+        public RenderTexture(int width, int height, int depth)
+        {
+            w = Math.Max(1, width); h = Math.Max(1, height);
+            argb = new int[w * h];
+        }
     }
 
     public class Sprite : Object
