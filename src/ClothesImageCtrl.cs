@@ -82,6 +82,8 @@ public class ClothesImageCtrl : MonoBehaviour {
             try
             {
                 Player.Instance.curTemplateData = templateData;
+                // A template from the list starts a new design, after the saved ones.
+                AppLocalData.currDesignId = AppLocalData.designData.Count;
                 UIManager.Instance.AvtiveMainCanvas(true);
                 ObserverNotificationCenter.Instance.PostNotify("Show2DModel");
                 UIManager.Instance.CloseUI(GlobalConstant.UIName.StyleViewCanvas);

@@ -73,6 +73,11 @@ public class FRawImageController : MonoBehaviour
             {
                 string destinationDirectory = Path.GetDirectoryName(path);
                 texture.name = Path.GetFileNameWithoutExtension(path);
+                // Handed on so that a design wearing this fabric finds it again by its name.
+                if (addToUserTexture)
+                {
+                    ResourcesHelper.AddUserTexture(destinationDirectory, texture);
+                }
 
                 SetNewObjectValues(gameObject, texture);
 

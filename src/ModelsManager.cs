@@ -344,9 +344,9 @@ public class ModelsManager : MonoBehaviour
     }
     public void SaveDesign(string aPreviewName)
     {
-        // Saves only while the main view is showing. In any other view the call does nothing,
-        // including the write to storage.
-        if (SceneController.CurView == GlobalConstant.UIName.MainViewCanvas)
+        // Saves only while the main view is showing (recorded as FabricCanvas while that panel is
+        // on it). In any other view the call does nothing, including the write to storage.
+        if (SceneController.CurView == GlobalConstant.UIName.MainViewCanvas || SceneController.CurView == GlobalConstant.UIName.FabricCanvas)
         {
             // Only active renderers are collected (no includeInactive), so hidden alternative
             // pieces are not part of the saved design.
@@ -597,7 +597,7 @@ public class ModelsManager : MonoBehaviour
             foreach (Renderer render in renderers)
             {
                  if (render.gameObject.tag != "zhuangrentai"
-                    && render.gameObject.tag != "jinshu") //El zhuangrentai y jin shu no se pueden seleccionar  
+                    && render.gameObject.tag != "jinshu" && render.gameObject.tag != "UnTiling") //El zhuangrentai y jin shu no se pueden seleccionar  
                 {
                   SetBumpColorModelEvents(render);
                   SetBumpColorMeshCollider(render);
@@ -788,7 +788,7 @@ public class ModelsManager : MonoBehaviour
             foreach (Renderer render in renderers)
             {
                 if (render.gameObject.tag != "zhuangrentai"
-                             && render.gameObject.tag != "jinshu") //El zhuangrentai and jin shu no se pueden seleccionar 
+                             && render.gameObject.tag != "jinshu" && render.gameObject.tag != "UnTiling") //El zhuangrentai and jin shu no se pueden seleccionar 
                  {
                      Vector2 pre_Scale = render.material.mainTextureScale;
                     render.material = outLinedMaterial;
@@ -812,7 +812,7 @@ public class ModelsManager : MonoBehaviour
             foreach (Renderer render in renderers)
             {
                 if (render.gameObject.tag != "zhuangrentai"
-                             && render.gameObject.tag != "jinshu") //El zhuangrentai and jin shu no se pueden seleccionar 
+                             && render.gameObject.tag != "jinshu" && render.gameObject.tag != "UnTiling") //El zhuangrentai and jin shu no se pueden seleccionar 
                  {
                      Vector2 pre_Scale = render.material.mainTextureScale;
                     render.material = defaulMaterial;

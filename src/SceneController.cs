@@ -257,8 +257,12 @@ public class SceneController : MonoBehaviour
         {
             AfterViewLoad();
         }
-        // The closing view still hears AfterViewLoad and names itself; the main view has no controller to follow it.
-        if (viewUIName == GlobalConstant.UIName.MainViewCanvas) m_curView = viewUIName;
+        // The closing view still hears AfterViewLoad and names itself; the main view has no
+        // controller to follow it.
+        if (viewUIName == GlobalConstant.UIName.MainViewCanvas)
+        {
+            m_curView = viewUIName;
+        }
     }
 
     /// <summary>
@@ -562,6 +566,11 @@ public class SceneController : MonoBehaviour
 
     void ChangeFab(object[] obj)
     {
+        // The 2D part belongs to an open template only.
+        if (Player.Instance.cur2DModel == null)
+        {
+            return;
+        }
         Texture2D fabTexture = obj[0] as Texture2D;
         clothRawImage.material.SetTexture("_FabTex", fabTexture);
         // The vertical tiling is the fabric's aspect ratio scaled by the model image's aspect

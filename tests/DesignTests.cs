@@ -84,6 +84,7 @@ public class DesignTests : AppTest
         Do("click FabricViewController.OnCloseView");
 
         Assert.Equal("dress", Tex("Skirt"));
+        Assert.Equal(fabric, Tex("Top"));
     }
 
     [Fact]
@@ -100,6 +101,7 @@ public class DesignTests : AppTest
         Do("tap FabricButton(Clone)");
         Assert.False(ModelsManager.IsBumpColor);
         Assert.Equal("dress", Tex("Top"));
+        Assert.All(GameObject.Find("ModelPosition").GetComponentsInChildren<Renderer>(true), r => Assert.Equal(Color.white, r.material.color));
 
         Do("tap FabricButton(Clone)");
         Assert.NotEqual("dress", Tex("Top"));
@@ -122,6 +124,7 @@ public class DesignTests : AppTest
         Do("tap 后背");
         Do("tap PatternButton(Clone)#1");
         Assert.True(Shown("BackB"));
+        Assert.True(Shown("Zip"));
         Assert.Equal(180f, GameObject.Find("ModelPosition").transform.eulerAngles.y);
 
         Do("click DetailsViewController.OnCloseView");
@@ -164,13 +167,31 @@ public class DesignTests : AppTest
         Assert.Contains("保存成功", Screen());
         Assert.False(File.Exists(Path.Combine(DataPath, "designs.json")));
 
-        Do("click SceneController.OnLoadPersonalCenter");
-        Do("click PersonalCenterController.OnCloseView");
+        Do("click ClothesImageCtrl#0.OnClickCloth");
+        AddFabric();
+        Do("tap FabricButton(Clone)");
+        Do("click FabricViewController.OnKeepChange");
         Do("click SceneController.OnSaveDesign");
+        Assert.Contains("保存成功", Screen());
         string saved = File.ReadAllText(Path.Combine(DataPath, "designs.json"));
+        Assert.Contains("\"" + Tex("Top") + "\"", saved);
         Assert.Contains("\"Top\"", saved);
         Assert.DoesNotContain("\"TopB\"", saved);
         Assert.True(File.Exists(Path.Combine(DataPath, "designSreenShot", AppLocalData.designData[0].previewName + ".png")));
+
+        // A template opened from the list is a new design; the main view reached from the
+        // personal centre saves too.
+        Do("click SceneController.OnLoadStyleView");
+        Do("click ClothesImageCtrl#0.OnClickCloth");
+        Assert.Equal("dress", Tex("Top"));
+        Do("click SceneController.OnLoadPersonalCenter");
+        Do("click PersonalCenterController.OnCloseView");
+        Do("click SceneController.OnSaveDesign");
+        Do("click SceneController.OnLoadPersonalCenter");
+        Do("click PersonalCenterController.OnLoadDesingView");
+        Assert.Equal(2, Screen().Split(new[] { "编辑" }, System.StringSplitOptions.None).Length - 1);
+        Do("click DesignViewController.OnCloseView");
+        Do("click PersonalCenterController.OnCloseView");
 
         Do("click SceneController.OnLoadDetailsView");
         Do("tap PatternButton(Clone)#1");
@@ -199,6 +220,9 @@ public class DesignTests : AppTest
         Assert.DoesNotContain("DesignViewCanvas", Screen());
         Assert.True(Shown("TopB"));
         Assert.False(Shown("Top"));
+        AddFabric();
+        Assert.DoesNotContain("error", Do("tap FabricButton(Clone)"));
+        Assert.NotEqual("dress", Tex("TopB"));
 
         Do("click SceneController.OnLoadPersonalCenter");
         Do("click PersonalCenterController.OnLoadDesingView");
