@@ -399,6 +399,13 @@ public class AppLocalData : MonoBehaviour
         PlayerPrefs.DeleteKey("UserDescription");
         PlayerPrefs.DeleteKey("Token");
         PlayerPrefs.DeleteKey("UserId");
+        //头像
+        string icon = Path.Combine(userIconImageSavePath, userInfoData.UserLocalIcon + ".png");
+        if (File.Exists(icon))
+        {
+            File.Delete(icon);
+        }
+        ResourcesHelper.userTexturesList.Remove(userIconImageSavePath);
     }
 
     static void LoadPersonalInformationData()

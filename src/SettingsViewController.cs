@@ -155,6 +155,8 @@ public class SettingsViewController : ViewController
 		// The logged-out flag is saved before leaving, so a later launch does not start signed in.
 		AppLocalData.userInfoData.LoginSuccessful = false;
 		AppLocalData.SavePersonalInfomation();
+		// The user's local data, the avatar too, is gone before the login scene loads its pictures.
+		AppLocalData.DeleteLocalPersonalInfoData();
 		if(loadLogin)
 		{
 			SceneManager.LoadScene(sceneToLoad);

@@ -74,10 +74,11 @@ public abstract class AppTest
         Do("click AddFabricController.OnKeepChange");
     }
 
-    // Registers a new phone through the login scene, which then signs in and opens the main scene.
-    protected string Register(string phone, string password)
+    // Registers a new phone through the login scene (started anew, or the one on screen), which
+    // then signs in and opens the main scene.
+    protected string Register(string phone, string password, bool start = true)
     {
-        Host.Start("login", DataPath);
+        if (start) Host.Start("login", DataPath);
         Do("click LoginController.OnRegisterNewUser");
         Do("type LoginController.registerPhoneField " + phone);
         Do("click LoginController.OnSendCodeResquest");

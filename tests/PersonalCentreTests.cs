@@ -53,6 +53,8 @@ public class PersonalCentreTests : AppTest, IDisposable
         return Screen().Split('\n').FirstOrDefault(l => l.StartsWith("[" + name + "(Clone)]")) ?? "";
     }
 
+    static RawImage Icon() => EngineHost.RootObjects.First(r => r.name.StartsWith("PersonalCenterViewCanvas")).transform.Find("Icon").GetComponent<RawImage>();
+
     void LogIn(string phone, string password)
     {
         Host.Start("login", DataPath);
@@ -122,7 +124,7 @@ public class PersonalCentreTests : AppTest, IDisposable
     }
 
     [Fact]
-    public void AvatarPickedOnEitherScreenIsSavedAndComesBackAtTheNextLogin()
+    public void AvatarPickedOnEitherScreenIsSavedForgottenAtLogOutAndFetchedAtTheNextLogin()
     {
         string phone = Centre();
         PickerGives(DrawingColor.Red);
@@ -139,12 +141,18 @@ public class PersonalCentreTests : AppTest, IDisposable
 
         Do("click PersonalCenterController.OnLoadSettingView");
         Do("click SettingsViewController.OnQuit true");
-        File.Delete(Path.Combine(DataPath, "user", "iconImage.png"));
+        Assert.False(File.Exists(Path.Combine(DataPath, "user", "iconImage.png")));
+        // The next user on the same phone sees no avatar.
+        Register(NewPhone(), "pass", false);
+        Do("click SceneController.OnLoadPersonalCenter");
+        Assert.Null(Icon().texture);
+        Do("click PersonalCenterController.OnLoadSettingView");
+        Do("click SettingsViewController.OnQuit true");
+
         LogIn(phone, "pass");
         Assert.Equal(Colour(DrawingColor.Blue), SavedIcon());
         Do("click SceneController.OnLoadPersonalCenter");
-        var icon = EngineHost.RootObjects.First(r => r.name.StartsWith("PersonalCenterViewCanvas")).transform.Find("Icon").GetComponent<RawImage>();
-        Assert.Equal(Colour(DrawingColor.Blue), ((Texture2D)icon.texture).GetPixel(0, 0));
+        Assert.Equal(Colour(DrawingColor.Blue), ((Texture2D)Icon().texture).GetPixel(0, 0));
     }
 
     [Fact]
