@@ -7,6 +7,8 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static class Host
@@ -31,7 +33,7 @@ LoginCanvas/RegisterPanel/SendCode/Text : Text(text=获取验证码)
 LoginCanvas/RegisterPanel/Waiting : Text
 LoginCanvas/RegisterPanel/Next/Text : Text(text=下一步)
 LoginCanvas/RegisterPanel/Roles : ToggleGroup
-LoginCanvas/RegisterPanel/Roles/Dealer : Toggle
+LoginCanvas/RegisterPanel/Roles/Dealer : Toggle(isOn=true)
 LoginCanvas/RegisterPanel/Roles/Dealer/Text : Text(text=面料商)
 LoginCanvas/RegisterPanel/Roles/Designer : Toggle
 LoginCanvas/RegisterPanel/Roles/Designer/Text : Text(text=设计师)
@@ -68,10 +70,12 @@ MagazineViewCanvas/NewMagazine/Title : Text
     };
 
     static readonly StringBuilder output = new StringBuilder();
+    static Touch[] fingers = new Touch[0]; // the fingers on the screen in the last frame
 
     public static void Start(string scene, string persistentDataPath)
     {
         EngineHost.Reset(persistentDataPath);
+        fingers = new Touch[0];
         EngineHost.SceneBuilder = name => EngineHost.BuildScene(Scenes[name]);
         EngineHost.BuildScene(Scenes[scene]);
         EngineHost.RunUntilIdle();
@@ -116,6 +120,19 @@ MagazineViewCanvas/NewMagazine/Title : Text
         return System.Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
     }
 
+    // "x,y": a point on the screen, in pixels.
+    static Vector2 Point(string xy)
+    {
+        string[] p = xy.Split(',');
+        return new Vector2((float)Convert(p[0], typeof(float)), (float)Convert(p[1], typeof(float)));
+    }
+
+    // The listeners added to an event (the stand-in keeps them in a private list).
+    static int Listeners(UnityEvent e)
+    {
+        return (typeof(UnityEvent).GetField("calls", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(e) as System.Collections.ICollection)?.Count ?? 1;
+    }
+
     // One user action; returns what it printed.
     public static string Do(string line)
     {
@@ -123,6 +140,12 @@ MagazineViewCanvas/NewMagazine/Title : Text
         string[] words = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0) return "";
         string arg = words.Length > 1 ? string.Join(" ", words.Skip(2)) : "";
+        // The fingers stay down from one touch to the next; any other action but screen lifts them first.
+        if (fingers.Length > 0 && words[0] != "touch" && words[0] != "screen")
+        {
+            fingers = new Touch[0];
+            EngineHost.RunFrames(1);
+        }
         try
         {
             switch (words[0])
@@ -151,6 +174,7 @@ MagazineViewCanvas/NewMagazine/Title : Text
                     {
                         object value = ((FieldInfo)member).GetValue(owner);
                         if (value is Toggle toggle) toggle.isOn = Convert(arg == "" ? "on" : arg, typeof(bool)).Equals(true);
+                        else if (value is Dropdown dropdown) dropdown.value = int.Parse(arg);
                         else if (value is Button button) button.onClick.Invoke();
                         else if (value is Component c) c.GetComponent<Button>().onClick.Invoke();
                         else ((GameObject)value).GetComponent<Button>().onClick.Invoke();
@@ -159,11 +183,51 @@ MagazineViewCanvas/NewMagazine/Title : Text
                 }
                 case "tap":
                 {
-                    // The n-th button on screen whose object or label has that name.
+                    // The n-th button on screen whose object or label has that name; else the n-th shown
+                    // object of that name with an EventTrigger (a part of the 3D model) gets the click.
                     string[] parts = line.Trim().Substring(4).Split('#');
+                    string name = parts[0].Trim();
                     int index = parts.Length > 1 ? int.Parse(parts[1]) : 0;
-                    Button button = Live<Button>().Where(b => IsCanvas(Root(b.transform))).Where(b => b.name == parts[0].Trim() || b.GetComponentsInChildren<Text>(true).Any(t => t.text == parts[0].Trim())).ElementAt(index);
-                    button.onClick.Invoke();
+                    Button button = Live<Button>().Where(b => IsCanvas(Root(b.transform))).Where(b => b.name == name || b.GetComponentsInChildren<Text>(true).Any(t => t.text == name)).ElementAtOrDefault(index);
+                    EventTrigger part = button != null ? null : Live<EventTrigger>().Where(t => t.name == name).ElementAtOrDefault(index);
+                    if (button == null && part == null) throw new Exception("no button " + name + " on screen");
+                    if (button != null && Listeners(button.onClick) == 0) throw new Exception("button " + name + " has no handler");
+                    if (button != null) button.onClick.Invoke();
+                    else foreach (var entry in part.triggers.Where(e => e.eventID == EventTriggerType.PointerClick).ToList())
+                        entry.callback.Invoke(new PointerEventData(EventSystem.current));
+                    break;
+                }
+                case "touch":
+                {
+                    // One or two fingers for one frame, "x,y[:phase[:dx,dy]]". A finger that was down in
+                    // the frame before (the last action was a touch) moves, else it begins; the delta is
+                    // the move from there.
+                    Touch[] down = fingers;
+                    fingers = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Skip(1).Select((w, i) =>
+                    {
+                        string[] p = w.Split(':');
+                        bool was = i < down.Length && down[i].phase != TouchPhase.Ended && down[i].phase != TouchPhase.Canceled;
+                        Vector2 at = Point(p[0]);
+                        return new Touch
+                        {
+                            fingerId = i, position = at,
+                            phase = p.Length > 1 ? (TouchPhase)Convert(p[1], typeof(TouchPhase)) : was ? TouchPhase.Moved : TouchPhase.Began,
+                            deltaPosition = p.Length > 2 ? Point(p[2]) : was ? at - down[i].position : new Vector2(0, 0),
+                        };
+                    }).ToArray();
+                    EngineHost.SetTouches(fingers);
+                    EngineHost.RunFrames(1);
+                    return "";
+                }
+                case "drag":
+                {
+                    // Begin at the first point, a drag to each next one and the end at the last, as the
+                    // event system sends them to the component.
+                    object owner = Member(words[1] + ".OnDrag", out MemberInfo _);
+                    var at = arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(p => new PointerEventData(EventSystem.current) { position = Point(p) }).ToList();
+                    (owner as IBeginDragHandler)?.OnBeginDrag(at[0]);
+                    foreach (var e in at.Skip(1)) (owner as IDragHandler)?.OnDrag(e);
+                    (owner as IEndDragHandler)?.OnEndDrag(at.Last());
                     break;
                 }
                 case "press":

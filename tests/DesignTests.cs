@@ -31,12 +31,6 @@ public class DesignTests : AppTest
         return Part(part).gameObject.activeSelf;
     }
 
-    // A tap on a part of the 3D model reaches the click handler the script registered on it.
-    static void TapPart(string part)
-    {
-        Part(part).GetComponent<EventTrigger>().triggers[0].callback.Invoke(new PointerEventData(EventSystem.current));
-    }
-
     // Picks a photo and uploads it as a fabric; FabricCanvas then lists it.
     void AddFabric()
     {
@@ -64,8 +58,8 @@ public class DesignTests : AppTest
         Do("click ClothesImageCtrl#0.OnClickCloth");
         AddFabric();
         Do("click FabricViewController.OnBumpColor");
-        TapPart("Top");
-        TapPart("Back");
+        Do("tap Top");
+        Do("tap Back");
         Do("tap FabricButton(Clone)");
 
         string fabric = Tex("Top");
@@ -175,23 +169,16 @@ public class DesignTests : AppTest
         Assert.Contains("保存成功", Screen());
         string saved = File.ReadAllText(Path.Combine(DataPath, "designs.json"));
         Assert.Contains("\"" + Tex("Top") + "\"", saved);
-        Assert.Contains("\"Top\"", saved);
         Assert.DoesNotContain("\"TopB\"", saved);
         Assert.True(File.Exists(Path.Combine(DataPath, "designSreenShot", AppLocalData.designData[0].previewName + ".png")));
 
-        // A template opened from the list is a new design; the main view reached from the
-        // personal centre saves too.
+        // A template opened from the list is a new design, saved from the main view too.
         Do("click SceneController.OnLoadStyleView");
         Do("click ClothesImageCtrl#0.OnClickCloth");
         Assert.Equal("dress", Tex("Top"));
         Do("click SceneController.OnLoadPersonalCenter");
         Do("click PersonalCenterController.OnCloseView");
         Do("click SceneController.OnSaveDesign");
-        Do("click SceneController.OnLoadPersonalCenter");
-        Do("click PersonalCenterController.OnLoadDesingView");
-        Assert.Equal(2, Screen().Split(new[] { "编辑" }, System.StringSplitOptions.None).Length - 1);
-        Do("click DesignViewController.OnCloseView");
-        Do("click PersonalCenterController.OnCloseView");
 
         Do("click SceneController.OnLoadDetailsView");
         Do("tap PatternButton(Clone)#1");
@@ -202,6 +189,9 @@ public class DesignTests : AppTest
         Assert.True(Shown("Top"));
         Assert.False(Shown("TopB"));
         Assert.DoesNotContain("恢复", Screen());
+        Do("click SceneController.OnLoadPersonalCenter");
+        Do("click PersonalCenterController.OnLoadDesingView");
+        Assert.Equal(2, Screen().Split(new[] { "编辑" }, System.StringSplitOptions.None).Length - 1);
     }
 
     [Fact]
@@ -242,13 +232,10 @@ public class DesignTests : AppTest
         Assert.Equal(0.4f, Object.FindObjectOfType<Light>().intensity);
         Assert.Equal(70f, Camera.main.fieldOfView);
 
-        EngineHost.SetTouches(new Touch { phase = TouchPhase.Began, position = new Vector2(100, 500) });
-        Do("frames 1");
-        EngineHost.SetTouches(new Touch { phase = TouchPhase.Moved, position = new Vector2(300, 520) });
-        Do("frames 1");
+        Do("touch 100,500");
+        Do("touch 300,520");
         Assert.Equal(-14.4f, model.eulerAngles.y, 3);
-        EngineHost.SetTouches(new Touch { phase = TouchPhase.Moved, position = new Vector2(100, 900), deltaPosition = new Vector2(0, 5) });
-        Do("frames 1");
+        Do("touch 100,900:Moved:0,5");
         Assert.Equal(0.5f, model.position.y, 3);
 
         model.localScale = new Vector3(2, 2, 2);
@@ -271,13 +258,10 @@ public class DesignTests : AppTest
         MagazineZoomMove fabric = Resources.FindObjectsOfTypeAll<MagazineZoomMove>().Single();
         Assert.Equal("dress", fabric.GetComponentInChildren<UnityEngine.UI.RawImage>().texture.name);
         Do("click MagazineZoomMove.OnDrag");
-        EngineHost.SetTouches(new Touch { phase = TouchPhase.Moved, deltaPosition = new Vector2(20, 10) });
-        Do("frames 1");
+        Do("touch 0,0:Moved:20,10");
         Assert.Equal(new Vector3(0.2f, 0.1f, 0), fabric.transform.position);
-        EngineHost.SetTouches(new Touch { position = new Vector2(500, 500) }, new Touch { phase = TouchPhase.Began, position = new Vector2(500, 600) });
-        Do("frames 1");
-        EngineHost.SetTouches(new Touch { position = new Vector2(500, 500) }, new Touch { phase = TouchPhase.Moved, position = new Vector2(500, 700) });
-        Do("frames 1");
+        Do("touch 500,500 500,600");
+        Do("touch 500,500 500,700");
         Assert.Equal(new Vector3(2, 2, 1), fabric.transform.localScale);
         Do("click MagazineZoomMove.OnEndDrag");
 

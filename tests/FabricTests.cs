@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 public class FabricTests : AppTest
@@ -82,7 +81,7 @@ public class FabricTests : AppTest
         Do("click SelcetPhotoController.OnPressShowPicker");
         Environment.SetEnvironmentVariable("PICKER_FILE", null);
         Assert.DoesNotContain("点击添加面料图片", Screen());
-        EngineHost.RootObjects.SelectMany(r => r.GetComponentsInChildren<UnityEngine.UI.Dropdown>()).Single().value = 1;
+        Do("click AddFabricController.clothesCategDropDown 1");
         Do("click AddFabricController.OnKeepChange");
 
         Assert.Contains("添加面料成功！", Screen());
@@ -163,10 +162,8 @@ public class FabricTests : AppTest
         Assert.Contains("<25>", Screen());
 
         // Two fingers spread by 100 px in one frame: the kept scale drops by 100 x 0.02 x 0.02 s.
-        EngineHost.SetTouches(new Touch { position = new Vector2(0, 0) }, new Touch { position = new Vector2(100, 0) });
-        Do("frames 1");
-        EngineHost.SetTouches(new Touch { position = new Vector2(0, 0), phase = TouchPhase.Moved }, new Touch { position = new Vector2(200, 0), phase = TouchPhase.Moved });
-        Do("frames 1");
+        Do("touch 0,0 100,0");
+        Do("touch 0,0 200,0");
         Assert.Equal("(1.96, 5.88)", Scale());
     }
 
@@ -188,9 +185,7 @@ public class FabricTests : AppTest
         Assert.Equal("(0.00, 0.00)", Offset());
 
         // A drag of 10 px right and 20 px up over the 100x100 drag area moves the fabric the other way.
-        var finger = EngineHost.RootObjects.SelectMany(r => r.GetComponentsInChildren<FingerCtrl>()).Single();
-        finger.OnBeginDrag(new PointerEventData(null) { position = new Vector2(50, 50) });
-        finger.OnDrag(new PointerEventData(null) { position = new Vector2(60, 70) });
+        Do("drag FingerCtrl 50,50 60,70");
         Assert.Equal("(-0.10, -0.20)", Offset());
     }
 
