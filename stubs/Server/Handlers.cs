@@ -44,9 +44,9 @@ namespace BackendStandIn
 
     public class Purchase
     {
-        public int id, userId, priceId, month, modeOfPayment, whetherPayment;
+        public int id, userId, month, whetherPayment;
         public double price;
-        public string createTime, orderReference;
+        public string orderReference;
     }
 
     public class StoredFile { public byte[] Data; public string Ext; }
@@ -433,11 +433,7 @@ public partial class BackendServer
     {
         var price = data.memberPrices.FirstOrDefault(p => p.id == Int(r["id"]));
         if (price == null) return Fail("价格不存在");
-        var p = new Purchase
-        {
-            id = NewId(), userId = r.User.id, priceId = price.id, month = price.month, price = price.price,
-            modeOfPayment = Int(r["modeOfPayment"]), createTime = Now()
-        };
+        var p = new Purchase { id = NewId(), userId = r.User.id, month = price.month, price = price.price };
         p.orderReference = "M" + DateTime.Now.ToString("yyyyMMddHHmmss") + p.id;
         purchases.Add(p);
         return Ok(PayInfo(p.id, p.orderReference, p.price));
@@ -447,6 +443,6 @@ public partial class BackendServer
     {
         var p = purchases.FirstOrDefault(x => x.id == Int(r["id"]) && x.userId == r.User.id);
         if (p == null) return Fail("订单不存在");
-        return Ok(new { p.id, p.priceId, p.month, p.price, p.whetherPayment, r.User.expirationTime, r.User.howManyTimes });
+        return Ok(new { p.whetherPayment, r.User.expirationTime, r.User.howManyTimes });
     }
 }
