@@ -74,6 +74,15 @@ public abstract class AppTest
         Do("click AddFabricController.OnKeepChange");
     }
 
+    // Signs in through a new login scene with the button.
+    protected void LogIn(string phone, string password)
+    {
+        Host.Start("login", DataPath);
+        Do("type LoginController.loginPhoneField " + phone);
+        Do("type LoginController.loginPasswdField " + password);
+        Do("click LoginController.OnLogin");
+    }
+
     // Registers a new phone through the login scene (started anew, or the one on screen), which
     // then signs in and opens the main scene.
     protected string Register(string phone, string password, bool start = true)

@@ -94,10 +94,7 @@ public class MainSceneTests : AppTest
         string reply = Encoding.UTF8.GetString(new System.Net.WebClient().UploadValues(Server.BaseUrl + "/appPurchaseTimeSyrevik/save",
             new NameValueCollection { { "token", PlayerPrefs.GetString("Token") }, { "id", "11" } }));
         Server.MarkMembershipPaid(int.Parse(Regex.Match(reply, "\"id\":(\\d+)").Groups[1].Value));
-        Host.Start("login", DataPath);
-        Do("type LoginController.loginPhoneField " + phone);
-        Do("type LoginController.loginPasswdField pass");
-        Do("click LoginController.OnLogin");
+        LogIn(phone, "pass");
         Do("click ClothesImageCtrl#1.OnClickCloth");
         Assert.Contains("[FabricCanvas(Clone)]", Screen());
     }

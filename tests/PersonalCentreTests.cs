@@ -55,14 +55,6 @@ public class PersonalCentreTests : AppTest, IDisposable
 
     static RawImage Icon() => EngineHost.RootObjects.First(r => r.name.StartsWith("PersonalCenterViewCanvas")).transform.Find("Icon").GetComponent<RawImage>();
 
-    void LogIn(string phone, string password)
-    {
-        Host.Start("login", DataPath);
-        Do("type LoginController.loginPhoneField " + phone);
-        Do("type LoginController.loginPasswdField " + password);
-        Do("click LoginController.OnLogin");
-    }
-
     void AddFabric()
     {
         Do("click FabricManagerController.OnAddBttnClick");

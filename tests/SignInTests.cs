@@ -143,10 +143,7 @@ public class SignInTests : AppTest
         Do("click LoginController.OnRegisterResetToServer");
         Assert.Contains(EngineHost.RootObjects, r => r.name == "SceneController");
 
-        Host.Start("login", DataPath);
-        Do("type LoginController.loginPhoneField " + phone);
-        Do("type LoginController.loginPasswdField old");
-        Do("click LoginController.OnLogin");
+        LogIn(phone, "old");
         Assert.Contains("密码错误", Screen());
     }
 

@@ -262,15 +262,13 @@ public partial class BackendServer
         return Ok(FileUrl(r, StoreFile(f.Data, f.FileName)));
     }
 
-    // GET /files/<id>.<ext>; a query such as
-    // ?x-oss-process=... is ignored. Returns false when the path is not a file path.
+    // GET /files/<id>.<ext>; a query such as ?x-oss-process=... is ignored. Returns false when
+    // the path is not a file path.
     bool ServeFile(Request r, out byte[] bytes, out string type)
     {
         bytes = null; type = null;
-        int id;
-        if (r.Path.StartsWith("/files/", StringComparison.OrdinalIgnoreCase)) id = FileId(r.Path);
-        else return false;
-        if (files.TryGetValue(id, out var f))
+        if (!r.Path.StartsWith("/files/", StringComparison.OrdinalIgnoreCase)) return false;
+        if (files.TryGetValue(FileId(r.Path), out var f))
         {
             bytes = f.Data;
             type = f.Ext == "png" ? "image/png" : f.Ext == "jpg" ? "image/jpeg" : f.Ext == "gif" ? "image/gif" : "application/octet-stream";
