@@ -202,18 +202,8 @@ public class AppLocalData : MonoBehaviour
         string persistentDataDefaultFilePath = loadDefaultFile
             ? Path.Combine(Application.streamingAssetsPath, dTexturesDataFileName)
             : Path.Combine(Application.persistentDataPath, dTexturesDataFileName);
-        string dataAsJson = string.Empty;
-        if (Application.platform == RuntimePlatform.Android)
+        if (ReadJsonFile(persistentDataDefaultFilePath, jsonDefaulTextures))
         {
-            WWW www = new WWW(persistentDataDefaultFilePath);
-            while (!www.isDone) { }
-            dataAsJson = www.text;
-        }
-        else if(File.Exists(persistentDataDefaultFilePath))
-            dataAsJson = File.ReadAllText(persistentDataDefaultFilePath);
-        if(dataAsJson != string.Empty)
-        {    
-            JsonUtility.FromJsonOverwrite(dataAsJson, jsonDefaulTextures);
             for (var i = 0; i < jsonDefaulTextures.textures.Count; i++)
             {
                 defaultTextureData.Add(jsonDefaulTextures.textures[i].textureName, jsonDefaulTextures.textures[i]);
@@ -321,14 +311,12 @@ public class AppLocalData : MonoBehaviour
     //保存默认菜单栏
     public static void SaveDTexturesData()
     {
-        string persistentDataFilePath = Path.Combine(Application.persistentDataPath, dTexturesDataFileName);
         jsonDefaulTextures.textures.Clear();
         foreach (KeyValuePair<string, DefaultTexturesData> entry in defaultTextureData)
         {
             jsonDefaulTextures.textures.Add(entry.Value);
         }
-        string dataAsJson = JsonUtility.ToJson(jsonDefaulTextures, true);
-        File.WriteAllText(persistentDataFilePath, dataAsJson);
+        WriteJsonFile(dTexturesDataFileName, jsonDefaulTextures);
     }
 
     IEnumerator Get2DCategory()
