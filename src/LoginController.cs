@@ -506,8 +506,9 @@ public class LoginController : MonoBehaviour
                {
                   Toggle currActiveToggle = toggleGroup.GetActive();
                   // The stored role is the toggle's GameObject name, not the label sent to the
-                  // server, and GetActive returns null if no toggle is on.
-                  string currActiveIdentity = currActiveToggle.name;
+                  // server. GetActive returns null if no toggle is on; the role is then the label
+                  // sent in that case.
+                  string currActiveIdentity = currActiveToggle != null ? currActiveToggle.name : "面料商";
                   AppLocalData.SaveRegisterPersonalInfomation(phone, currActiveIdentity);
                }
                // Signs in with the same phone and password right after a successful register or

@@ -62,6 +62,25 @@ public class SignInTests : AppTest
     }
 
     [Fact]
+    public void RegisterWithEveryRoleOffSignsInAsTheRoleSent()
+    {
+        string phone = NewPhone();
+        Host.Start("login", DataPath);
+        Do("click LoginController.OnRegisterNewUser");
+        Do("type LoginController.registerPhoneField " + phone);
+        Do("click LoginController.OnSendCodeResquest");
+        Do("type LoginController.registerCodeField " + Server.LastCode(phone));
+        Do("click LoginController.OnVerifyCode");
+        Do("type LoginController.newPasswordField pass");
+        Do("type LoginController.newPasswordReField pass");
+        Do("click LoginController.toggleDealer off");
+        Do("click LoginController.OnRegisterResetToServer");
+
+        Assert.Contains(EngineHost.RootObjects, r => r.name == "SceneController");
+        Assert.Equal("面料商", PlayerPrefs.GetString("UserRole"));
+    }
+
+    [Fact]
     public void LoginByEnterKeyOpensTheMainSceneAndAWrongPasswordShowsTheServerMessage()
     {
         string phone = NewPhone();
