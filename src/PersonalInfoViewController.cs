@@ -151,8 +151,9 @@ public class PersonalInfoViewController : ViewController
 
     private void SaveInfoData()
     {
-        AppLocalData.userInfoData.UserName = userName.text;
-        AppLocalData.userInfoData.UserDescription = userDescript.text;
+        // Only the label being edited holds the full text; the other may show a 20-character cut.
+        AppLocalData.userInfoData.UserName = currText == userName ? userName.text : AppLocalData.userInfoData.UserName;
+        AppLocalData.userInfoData.UserDescription = currText == userDescript ? userDescript.text : AppLocalData.userInfoData.UserDescription;
         AppLocalData.SavePersonalInfomation();
     }
 

@@ -166,6 +166,11 @@ public class PersonalCentreTests : AppTest, IDisposable
         Do("type PersonalInfoViewController.currText ");
         Do("click PersonalInfoViewController.OnSaveInfo currText");
         Assert.Equal("Alice", PlayerPrefs.GetString("UserName"));
+        // Saving the name again keeps the whole description, not the label's cut.
+        Do("click PersonalInfoViewController.ONChangeValue true");
+        Do("type PersonalInfoViewController.currText Alice");
+        Do("click PersonalInfoViewController.OnSaveInfo currText");
+        Assert.Equal("专做衬衫和连衣裙的独立设计师，有十年以上经验", PlayerPrefs.GetString("UserDescription"));
         Do("click PersonalInfoViewController.OnCloseView");
         Assert.Contains("个人中心 | Alice |", Screen());
 
