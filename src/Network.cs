@@ -79,6 +79,8 @@ public class Net : MonoBehaviour
         if (webRequest.isNetworkError || webRequest.isHttpError)
         {
             UIManager.Instance.OpenTipsUI("断开网络！");
+            if (ErrorBack != null)
+                ErrorBack(new ServerCallback<T> { msg = "断开网络！" });
         }
         else
         {

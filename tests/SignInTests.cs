@@ -32,6 +32,12 @@ public class SignInTests : AppTest
             Do("click LoginController.OnLogin");
 
             Assert.Contains("Cannot connect to destination host", Screen());
+
+            // The request helper hands the failure to the caller's error callback.
+            string failure = null;
+            Net.Instance.Send<string>(GlobalConstant.URL.loginUrl, new WWWForm(), data => { }, data => failure = data.msg);
+            EngineHost.RunUntilIdle();
+            Assert.Equal("断开网络！", failure);
         }
         finally
         {
