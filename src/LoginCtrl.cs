@@ -51,7 +51,7 @@ public class LoginCtrl : MonoBehaviour
         Net.Instance.Send(GlobalConstant.URL.loginUrl, form, (ServerCallback<ServerResultData> data) =>
             {
                 PlayerPrefs.SetString("phone", phoneInputField.text);
-                PlayerPrefs.SetString("password", passwordInputField.text);
+                PlayerPrefs.DeleteKey("password");
                 Net.Instance.SetUserData(data.result);
 
                 ObserverNotificationCenter.Instance.PostNotify("SetHeadInfo");
