@@ -61,8 +61,8 @@ public class BackendServerHelper : MonoBehaviour
 
     private void SendFeedBack(byte[] fileBytes, int feedbackType, string content)
     {
-        // Kept in fields because the upload finishes before the feedback post; a second feedback
-        // started meanwhile overwrites them.
+        // Kept in fields for the upload, which takes them when it starts, so a second feedback
+        // started meanwhile does not change the first one's.
         m_content = content;
         m_feedbackType = feedbackType;
         StartCoroutine(LoadFileToServer(fileBytes, true));
@@ -101,6 +101,8 @@ public class BackendServerHelper : MonoBehaviour
     /// </summary>
     private IEnumerator LoadFileToServer(byte[] fileBytes, bool isFeedback)
     {
+        int feedbackType = m_feedbackType;
+        string content = m_content;
         //form data
         WWWForm formData = new WWWForm();
         formData.AddBinaryData("file", fileBytes);
@@ -124,7 +126,7 @@ public class BackendServerHelper : MonoBehaviour
             {
                 if (isFeedback)
                 {
-                    StartCoroutine(SendFeedBackToServer(m_feedbackType, m_content, serverData.result));
+                    StartCoroutine(SendFeedBackToServer(feedbackType, content, serverData.result));
                 }
                 else {
                     StartCoroutine(UpdatePersonalInfoToServer(serverData.result));
