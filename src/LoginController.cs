@@ -491,6 +491,8 @@ public class LoginController : MonoBehaviour
       yield return webRequest.SendWebRequest();
       if (webRequest.isNetworkError || webRequest.isHttpError)
       {
+         errorText.text = webRequest.error;
+         errorPanel.SetActive(true);
          Debug.Log(webRequest.error);
       }
       else

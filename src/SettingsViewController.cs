@@ -365,6 +365,8 @@ public class SettingsViewController : ViewController
 		yield return webRequest.SendWebRequest();		
 		if(webRequest.isNetworkError || webRequest.isHttpError)
 		{
+			errorText.text = webRequest.error;
+			errorPanel.SetActive(true);
 			Debug.Log(webRequest.error);
 		}
 		else
