@@ -192,7 +192,7 @@ public class AddFabricController : ViewController
         formData.AddBinaryData("file", bytes, path);
         UnityWebRequest webRequest = UnityWebRequest.Post(GlobalConstant.URL.fileUploadUrl,formData);
         yield return webRequest.SendWebRequest();
-        UIManager.Instance.OpenUI(GlobalConstant.UIName.WaitCanvas);
+        UIManager.Instance.CloseUI(GlobalConstant.UIName.WaitCanvas);
         if (webRequest.isNetworkError || webRequest.isHttpError)
             Debug.Log(webRequest.error);
         else if (webRequest.responseCode == 200)

@@ -73,9 +73,8 @@ public class SelcetPhotoController : MonoBehaviour
     {
         string url = "file://" + path;
         WWW www = new WWW(url);
-        // The suffix starts one character before the last dot, so it holds that character as well
-        // as the dot and extension.
-        string suffix = url.Substring(url.LastIndexOf(".") - 1);
+        // The suffix is the last dot and the extension, e.g. ".png".
+        string suffix = url.Substring(url.LastIndexOf("."));
         yield return www;
         Texture2D texture = www.texture;
         if (texture == null)

@@ -210,4 +210,31 @@ public class FabricTests : AppTest
         Assert.Equal(new UnityEngine.Color(0, 0, 1, 1), image.GetPixel(130, 150));
         Assert.Equal(image.GetPixel(1, 1), image.GetPixel(198, 1));
     }
+
+    [Fact]
+    public void APickedPhotoCarriesItsExtensionAndAFailedUploadClosesTheWaitScreen()
+    {
+        OpenTemplate();
+        string suffix = null;
+        ObserverNotificationCenter.Instance.AddObserver(this, "Completed", args => suffix = (string)args[2]);
+        Environment.SetEnvironmentVariable("PICKER_FILE", Picture());
+        Do("click FabricViewController.OnAddFabricClick");
+        Do("click AddFabricController.OnAddFabricBttn");
+        Do("click SelcetPhotoController.OnPressShowPicker");
+        ObserverNotificationCenter.Instance.RemoveObserver(this, "Completed");
+        Assert.Equal(".png", suffix);
+
+        string hosts = Environment.GetEnvironmentVariable("APP_HOSTS");
+        Environment.SetEnvironmentVariable("APP_HOSTS", "www.server.example=http://127.0.0.1:9");
+        try
+        {
+            Do("click AddFabricController.OnKeepChange");
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("APP_HOSTS", hosts);
+        }
+        Assert.Contains("[AddFabricView(Clone)]", Screen());
+        Assert.DoesNotContain("请稍候", Screen());
+    }
 }
