@@ -113,10 +113,13 @@ public class AppLocalData : MonoBehaviour
         }
 
         //初始化默认数据
-        LoadDefaultTexturesData(true);
+        if (defaultTextureData.Count == 0)
+        {
+            LoadDefaultTexturesData(true);
 
-        //将地下数据写入defautTextures.json
-        SaveDTexturesData();
+            //将地下数据写入defautTextures.json
+            SaveDTexturesData();
+        }
     }
 
     void Start()

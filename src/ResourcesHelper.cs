@@ -35,8 +35,8 @@ public class ResourcesHelper : MonoBehaviour
         {
             foreach (string file in files)
             {
-                // Two files with the same name in different subfolders throw on Add.
-                ud.texturesName.Add(Path.GetFileNameWithoutExtension(file), file);
+                // Of two files of one name in different subfolders, the last one found is kept.
+                ud.texturesName[Path.GetFileNameWithoutExtension(file)] = file;
             }
             if (userTexturesList.ContainsKey(texturePath))
             {

@@ -237,4 +237,24 @@ public class FabricTests : AppTest
         Assert.Contains("[AddFabricView(Clone)]", Screen());
         Assert.DoesNotContain("请稍候", Screen());
     }
+
+    [Fact]
+    public void TheUsersDefaultTexturesAndFabricFilesAreReadAtStartAsLeft()
+    {
+        // Left by an earlier run: a default texture turned off, and one name in two subfolders.
+        Directory.CreateDirectory(DataPath);
+        File.WriteAllText(Path.Combine(DataPath, "defaultTextures.json"), "{\"textures\":[{\"textureName\":\"silk\",\"active\":false}]}");
+        string fml = Path.Combine(DataPath, "textures", "fml1");
+        foreach (string sub in new[] { "a", "b" })
+        {
+            Directory.CreateDirectory(Path.Combine(fml, sub));
+            File.Copy(Picture(), Path.Combine(fml, sub, "linen.png"));
+        }
+
+        Host.Start("login", DataPath);
+
+        Assert.False(AppLocalData.defaultTextureData["silk"].active);
+        Assert.Contains("silk", File.ReadAllText(Path.Combine(DataPath, "defaultTextures.json")));
+        Assert.True(ResourcesHelper.userTexturesList[fml].texturesName.ContainsKey("linen"));
+    }
 }
