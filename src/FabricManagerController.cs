@@ -144,6 +144,7 @@ public class FabricManagerController : ViewController
                 addBttn.SetActive(true);
                 menuText.text = "面料中心";
                 currViewPanel = ViewPanels.mainView;
+                curPage = 1;
                 // The menu request runs asynchronously, so the clear on the next line happens
                 // before the response and before LoadFabrics fills the list again.
                 LoadClothesMenu();
@@ -229,9 +230,8 @@ public class FabricManagerController : ViewController
                     fabricMuneBttn.transform.localScale = Vector3.one;
                     fabricMuneBttn.GetComponentInChildren<Text>().text = SubStringTo(data.result[i].typeName, 6);
                     Image activeImage = fabricMuneBttn.GetComponentsInChildren<Image>()[1];
-                    // This compares the loop index with a category id, not the id with an id. On
-                    // first load the id is 0, so the entry at index 0 gets the highlight.
-                    if (i == currCatgManagerId)
+                    // The first entry gets the highlight, as its fabrics are the ones loaded below.
+                    if (i == 0)
                     {
                         activeImage.gameObject.SetActive(true);
                         currClothMenuImage = activeImage;
@@ -301,7 +301,7 @@ public class FabricManagerController : ViewController
         {
             WWWForm wf = new WWWForm();
             // Ten previews per page; curPage starts at 1 and is reset to 1 whenever another
-            // category is chosen.
+            // category is chosen or the main view opens.
             wf.AddField("pageSize", 10);
             wf.AddField("page", curPage);
             // The field name "flowerTyoe" is sent as spelled here and must match the name the

@@ -219,7 +219,20 @@ public class PersonalCentreTests : AppTest, IDisposable
         Do("tap 棉布");
         Assert.Equal(1, Count(View("FabricManagerViewCanvas"), "面料名称："));
         Assert.DoesNotContain("下一页", View("FabricManagerViewCanvas"));
+
+        // Back from managing the groups: the first category from its first page, highlighted.
+        Do("tap 默认");
+        Do("click FabricManagerController.OnClickNextBtn");
+        Do("click FabricManagerController.OnManagerCatg");
+        Do("click FabricManagerController.OnCloseView");
+        Assert.Equal(10, Count(View("FabricManagerViewCanvas"), "面料名称："));
+        Do("tap 棉布");
+        Do("click FabricManagerController.OnManagerCatg");
+        Do("click FabricManagerController.OnCloseView");
+        Assert.Equal(new[] { true, false }, CategoryButtons().Select(b => b.GetComponentsInChildren<Image>(true)[1].gameObject.activeSelf));
     }
+
+    static Button[] CategoryButtons() => EngineHost.RootObjects.First(r => r.name == "FabricManagerViewCanvas(Clone)").transform.Find("Main/Categories").GetComponentsInChildren<Button>();
 
     [Fact]
     public void CategoriesAreAddedRenamedAndDeletedButTheFirstKeepsNoDeleteButton()
