@@ -50,6 +50,7 @@ public class FabricManagerController : ViewController
     Dictionary<int, string> fabricCatgList = new Dictionary<int, string>();
 
     int curPage = 1;
+    int fabricRequest;
     private byte[] bytes;
     private string textureName;
     private Texture2D texture;
@@ -307,8 +308,12 @@ public class FabricManagerController : ViewController
             // The field name "flowerTyoe" is sent as spelled here and must match the name the
             // server expects; SaveMyFabric uses the same spelling.
             wf.AddField("flowerTyoe", menuId);
+            // Only the reply to the latest request fills the list, so a category left before its
+            // reply arrived adds nothing.
+            int request = ++fabricRequest;
             Net.Instance.Send<FabricPaging>(GlobalConstant.URL.FabricList, wf, (data) =>
             {
+                if (request != fabricRequest) return;
                 if (data.result.list.Count > 0)
                 {
                     for (int j = 0; j < data.result.list.Count; j++)

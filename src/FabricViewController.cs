@@ -26,6 +26,7 @@ public class FabricViewController : ViewController
 	[SerializeField] UnityEngine.UI.Text lastText;
 	UnityEngine.UI.Image currFabricCategImage;
 	int curPage = 1;
+	int fabricRequest;
 	private int currMenuID;
 	private Vector2 offset;
     #endregion
@@ -130,7 +131,12 @@ public class FabricViewController : ViewController
 				// curPage is 1-based and is reset to 1 whenever a category is chosen.
 				wWWForm.AddField("page", curPage);
 				wWWForm.AddField("flowerTyoe", menuId);
+				// Only the reply to the latest request fills the list, and paging waits for it, so a
+				// page or category left before its reply arrived adds nothing.
+				int request = ++fabricRequest;
+				lastBtn.enabled = nextBtn.enabled = false;
                 Net.Instance.Send<FabricPaging>(GlobalConstant.URL.FabricList, wWWForm, (ServerCallback<FabricPaging> data) => {
+                    if (request != fabricRequest) return;
 
                     // Disabling the Button component stops clicks, and the label is greyed to
                     // match; the previous/next handlers rely on this to keep curPage inside the
@@ -355,7 +361,8 @@ public class FabricViewController : ViewController
     }
 
 	/// <summary>
-	/// Relies on nextBtn being disabled on the last page so curPage does not pass the final page.
+	/// Relies on nextBtn being disabled on the last page and while a page loads, so curPage does not
+	/// pass the final page.
 	/// </summary>
 	public void OnClickNextBtn()
 	{

@@ -112,6 +112,12 @@ public class FabricTests : AppTest
         Assert.Equal(UnityEngine.Color.gray, label("下一页").color);
         Do("click FabricViewController.OnClickLastBtn");
         Assert.Equal(10, FabricView().GetComponentsInChildren<FRawImageController>().Length);
+        // Next and back again before the first page arrives: only the page asked for last shows.
+        var view = FabricView().GetComponent<FabricViewController>();
+        view.OnClickNextBtn();
+        view.OnClickLastBtn();
+        EngineHost.RunUntilIdle();
+        Assert.Equal(10, FabricView().GetComponentsInChildren<FRawImageController>().Length);
 
         Do("tap FabricButton(Clone)");
         // 40x20 on the 200x300 template: once across, three times down.

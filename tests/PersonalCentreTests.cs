@@ -230,6 +230,12 @@ public class PersonalCentreTests : AppTest, IDisposable
         Do("click FabricManagerController.OnManagerCatg");
         Do("click FabricManagerController.OnCloseView");
         Assert.Equal(new[] { true, false }, CategoryButtons().Select(b => b.GetComponentsInChildren<Image>(true)[1].gameObject.activeSelf));
+
+        // Two categories chosen before the first one's fabrics arrive: only the second's show.
+        CategoryButtons()[0].onClick.Invoke();
+        CategoryButtons()[1].onClick.Invoke();
+        EngineHost.RunUntilIdle();
+        Assert.Equal(1, Count(View("FabricManagerViewCanvas"), "面料名称："));
     }
 
     static Button[] CategoryButtons() => EngineHost.RootObjects.First(r => r.name == "FabricManagerViewCanvas(Clone)").transform.Find("Main/Categories").GetComponentsInChildren<Button>();
