@@ -357,7 +357,10 @@ public class FabricViewController : ViewController
 
     public void OnCannelDirBtn()
     {
-        Player.Instance.curMaterial.SetTextureOffset("_FabTex", offset);
+        if (Player.Instance.curMaterial != null)
+        {
+            Player.Instance.curMaterial.SetTextureOffset("_FabTex", offset);
+        }
     }
 
 	/// <summary>

@@ -245,6 +245,15 @@ public class FabricTests : AppTest
     }
 
     [Fact]
+    public void CancellingTheDirectionWithNoTemplateOpenDoesNothing()
+    {
+        SignedIn();
+        Do("click SceneController.OnLoadFabricView");
+        Do("click FabricViewController.OnClickOpenDirBtn");
+        Assert.DoesNotContain("error", Do("click FabricViewController.OnCannelDirBtn"));
+    }
+
+    [Fact]
     public void TheUsersDefaultTexturesAndFabricFilesAreReadAtStartAsLeft()
     {
         // Left by an earlier run: a default texture turned off, and one name in two subfolders.
