@@ -75,11 +75,11 @@ public class FabricManagerController : ViewController
 
     private void AddFabricCalback(object[] obj)
     {
-        // Payload order is texture, bytes, file name. A null texture leaves the earlier bytes and
-        // name in place.
-        texture = (Texture2D)obj[0];
-        if (texture != null)
+        // Payload order is texture, bytes, file name. A null texture leaves the earlier texture,
+        // bytes and name in place.
+        if ((Texture2D)obj[0] != null)
         {
+            texture = (Texture2D)obj[0];
             fabricImagePrev.texture = texture;
             fabricImagePrev.gameObject.SetActive(true);
             bytes = obj[1] as byte[];
@@ -216,10 +216,9 @@ public class FabricManagerController : ViewController
                 // screen opens on.
                 for (int i = 0; i < data.result.Count; i++)
                 {
-                    // A name already present is not added again, but a button is still created for
-                    // it, so the manager list and dropdown can hold fewer entries than the menu
-                    // shows.
-                    if (!fabricCatgList.ContainsValue(data.result[i].typeName))
+                    // Keyed by id, so two categories of one name both keep an entry for their
+                    // buttons, the manager list and the dropdown.
+                    if (!fabricCatgList.ContainsKey(data.result[i].id))
                     {
                         fabricCatgList.Add(data.result[i].id, data.result[i].typeName);
                     }
@@ -445,12 +444,13 @@ public class FabricManagerController : ViewController
             // takes the update path.
             if (fabricCatgList.ContainsKey(currCatgManagerId))
             {
-                wf.AddField("id", currCatgManagerId);
+                int catgId = currCatgManagerId;
+                wf.AddField("id", catgId);
                 Net.Instance.Send<FabricMenu>(GlobalConstant.URL.UpdateFabricMenu, wf, (data) =>
                 {
-                    // Reads currCatgManagerId when the response arrives, not when the request was
-                    // sent, so the id must not change while the request is pending.
-                    fabricCatgList[currCatgManagerId] = value.text;
+                    // Writes under the id the request was sent for, even if another row or the add
+                    // button was chosen while it was pending.
+                    fabricCatgList[catgId] = value.text;
                     LoadMangerCatgList();
                 });
             }
@@ -494,10 +494,8 @@ public class FabricManagerController : ViewController
             // DropdownValueChanged runs n times per change; it only assigns, so the result is the
             // same.
             clothesCategDropDown.onValueChanged.AddListener(DropdownValueChanged);
-            // Needs currCatgManagerId to be a key of fabricCatgList; the indexer throws
-            // KeyNotFoundException otherwise, so the main menu must have loaded before the
-            // add-fabric panel opens.
-            clothesCategDropDown.value = fabricCatgList.Values.ToList().IndexOf(fabricCatgList[currCatgManagerId]);
+            // The option at currCatgManagerId's position among the keys, which match the options.
+            clothesCategDropDown.value = fabricCatgList.Keys.ToList().IndexOf(currCatgManagerId);
         }
     }
 
