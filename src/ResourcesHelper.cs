@@ -341,8 +341,8 @@ public class ResourcesHelper : MonoBehaviour
         string url = "file://" + path;
         WWW www = new WWW(url);
         yield return www;
-        Texture2D texture = www.texture;
-        if (texture == null)
+        Texture2D texture = new Texture2D(2, 2);
+        if (!texture.LoadImage(www.bytes))
         {
             Debug.LogError("Failed to load texture url:" + url);
 
@@ -377,8 +377,8 @@ public class ResourcesHelper : MonoBehaviour
         string url = "file://" + path;
         WWW www = new WWW(url);
         yield return www;
-        Texture2D texture = www.texture;
-        if (texture == null)
+        Texture2D texture = new Texture2D(2, 2);
+        if (!texture.LoadImage(www.bytes))
         {
             texture = ModelsManager.instance.GetModelDefaultTexture(AppLocalData.currModelId);
             ObserverNotificationCenter.Instance.PostNotify(actionCallBack, tName, texture);

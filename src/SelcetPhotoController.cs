@@ -76,10 +76,11 @@ public class SelcetPhotoController : MonoBehaviour
         // The suffix is the last dot and the extension, e.g. ".png".
         string suffix = url.Substring(url.LastIndexOf("."));
         yield return www;
-        Texture2D texture = www.texture;
-        if (texture == null)
+        Texture2D texture = new Texture2D(2, 2);
+        if (!texture.LoadImage(www.bytes))
         {
             Debug.LogError("Failed to load texture url:" + url);
+            yield break;
         }
         texture.name = Path.GetFileNameWithoutExtension(url);
         // Subscribers to "Completed" get the texture, the raw file bytes and the suffix, in that

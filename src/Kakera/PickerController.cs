@@ -70,11 +70,12 @@ namespace Kakera
             var www = new WWW(url);
             yield return www;
 
-            var texture = www.texture;
+            var texture = new Texture2D(2, 2);
 
-            if (texture == null)
+            if (!texture.LoadImage(www.bytes))
             {
                 Debug.LogError("Failed to load texture url:" + url);
+                yield break;
             }
 
             texture.name = System.IO.Path.GetFileNameWithoutExtension(url);
