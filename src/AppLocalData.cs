@@ -154,7 +154,7 @@ public class AppLocalData : MonoBehaviour
         string dataAsJson = string.Empty;
         if (Application.platform == RuntimePlatform.Android)
         {
-            WWW www = new WWW(filePath);
+            WWW www = new WWW(filePath.Contains("://") ? filePath : "file://" + filePath);
             while (!www.isDone) { }
             dataAsJson = www.text;
         }

@@ -225,8 +225,7 @@ public class ResourcesHelper : MonoBehaviour
     /// <param name="t"></param>
     public static void AddUserTexture(string path, Texture2D t) {
 
-        // A folder that already holds more than 200 textures falls to the else branch. There, Add
-        // throws because the key already exists.
+        // A folder that already holds more than 200 textures is left as it is.
         if (userTexturesList.ContainsKey(path) && userTexturesList[path].textures.Count <= 200)
         {
             if (userTexturesList[path].textures.ContainsKey(t.name))
@@ -238,7 +237,7 @@ public class ResourcesHelper : MonoBehaviour
                 userTexturesList[path].textures.Add(t.name, t);
             }
         }
-        else {
+        else if (!userTexturesList.ContainsKey(path)) {
             AppUserTextures ud = new AppUserTextures();
             ud.textures.Add(t.name, t);
             userTexturesList.Add(path, ud);
@@ -460,8 +459,7 @@ public class ResourcesHelper : MonoBehaviour
 
     #region remove texture in disk
     /// <summary>
-    /// The cache is updated only when the file exists. userTexturesList must contain path,
-    /// otherwise the indexer throws.
+    /// The cache is updated only when the file exists and its folder is cached.
     /// </summary>
     private static void RemoveUserTexture(string path, string textureName)
     {
@@ -469,7 +467,10 @@ public class ResourcesHelper : MonoBehaviour
         if (File.Exists(fileName))
         {
             File.Delete(fileName);
-            userTexturesList[path].textures.Remove(textureName);
+            if (userTexturesList.ContainsKey(path))
+            {
+                userTexturesList[path].textures.Remove(textureName);
+            }
         }
     }
 
