@@ -758,6 +758,12 @@ public class SceneController : MonoBehaviour
         WWW www = new WWW(url);
         UIManager.Instance.OpenUI(GlobalConstant.UIName.WaitCanvas);
         yield return www;
+        if (!string.IsNullOrEmpty(www.error))
+        {
+            UIManager.Instance.CloseUI(GlobalConstant.UIName.WaitCanvas);
+            UIManager.Instance.OpenTipsUI(www.error, null);
+            yield break;
+        }
         var bytes = www.bytes;
         string[] pathArr = new string[1];//save sdcard info
         // The file name joins date parts without padding, so different times can give the same

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Specialized;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -129,5 +130,34 @@ public class MainSceneTests : AppTest
 
         Do("click ClothesImageCtrl#2.OnClickCloth");
         Assert.Contains("[FabricCanvas(Clone)]", Screen());
+    }
+
+    [Fact]
+    public void TheComposedPictureIsSavedAndAFailedDownloadOfItSavesNothing()
+    {
+        SignedIn();
+        Do("click ClothesImageCtrl#0.OnClickCloth");
+        string png = Path.Combine(DataPath, "silk.png");
+        File.WriteAllBytes(png, new Texture2D(40, 20).EncodeToPNG());
+        AddFabric(png);
+        Do("tap FabricButton(Clone)");
+        Do("click SceneController.OnLoadMagazineView");
+        string magazine = Path.Combine(DataPath, "magazine");
+        Assert.Single(Directory.GetFiles(magazine));
+
+        // The server composes, but nothing answers at the address of the composed picture.
+        string hosts = Environment.GetEnvironmentVariable("APP_HOSTS");
+        Environment.SetEnvironmentVariable("APP_HOSTS", hosts + "," + new Uri(Server.BaseUrl).Authority + "=http://127.0.0.1:9");
+        try
+        {
+            Do("frames 100");
+            Do("click SceneController.OnLoadMagazineView");
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("APP_HOSTS", hosts);
+        }
+        Assert.DoesNotContain("已保存至相册", Screen());
+        Assert.All(Directory.GetFiles(magazine), f => Assert.NotEqual(0, new FileInfo(f).Length));
     }
 }
