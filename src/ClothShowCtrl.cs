@@ -247,7 +247,7 @@ public class ClothShowCtrl : MonoBehaviour
         byte[] bytes = www.bytes;
 
         string[] pathArr = new string[1];
-        string mingming = DateTime.Now.Year.ToString() + DateTime.Now.Month.ToString() + DateTime.Now.Day + DateTime.Now.Hour.ToString() + DateTime.Now.Minute.ToString() + DateTime.Now.Second;
+        string mingming = DateTime.Now.ToString("yyyyMMddHHmmss");
         string path;
         if (Application.platform == RuntimePlatform.Android)
         {

@@ -766,9 +766,7 @@ public class SceneController : MonoBehaviour
         }
         var bytes = www.bytes;
         string[] pathArr = new string[1];//save sdcard info
-        // The file name joins date parts without padding, so different times can give the same
-        // name and overwrite each other.
-        string dateInfo = DateTime.Now.Year.ToString() + DateTime.Now.Month.ToString() + DateTime.Now.Day + DateTime.Now.Hour + DateTime.Now.Minute + DateTime.Now.Second;
+        string dateInfo = DateTime.Now.ToString("yyyyMMddHHmmss");
         string path;
         // On Android the file goes to the camera folder and is handed to the media scanner;
         // elsewhere it is written under persistentDataPath and passed to the album plugin.
