@@ -243,6 +243,12 @@ public class ClothShowCtrl : MonoBehaviour
         WWW www = new WWW(url);
         Debug.LogError(url);
         yield return www;
+        if (!string.IsNullOrEmpty(www.error))
+        {
+            UIManager.Instance.CloseUI(GlobalConstant.UIName.WaitCanvas);
+            UIManager.Instance.OpenTipsUI(www.error, "操作失败");
+            yield break;
+        }
 
         byte[] bytes = www.bytes;
 
