@@ -265,11 +265,11 @@ public class ClothShowCtrl : MonoBehaviour
             path = string.Format("{0}/{1}/{2}.png",Application.persistentDataPath,"magazine",mingming);
         }
 
-        if (! System.IO.Directory.Exists(path))
+        if (! System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(path)))
         {
             Debug.Log("Path not found. Has been created");
             UIManager.Instance.CloseUI(GlobalConstant.UIName.WaitCanvas);
-            string tempPath = string.Format("{0}/{1}",Application.persistentDataPath,"magazine");
+            string tempPath = System.IO.Path.GetDirectoryName(path);
             System.IO.Directory.CreateDirectory(tempPath);
         }
 

@@ -781,10 +781,10 @@ public class SceneController : MonoBehaviour
         }
         
 
-        if (!Directory.Exists(path))
+        if (!Directory.Exists(Path.GetDirectoryName(path)))
         {
             Debug.Log("Path not found. Has been created");
-            string parentPath = string.Format("{0}/{1}", Application.persistentDataPath, "magazine");
+            string parentPath = Path.GetDirectoryName(path);
             Directory.CreateDirectory(parentPath);
         }
         if (string.IsNullOrEmpty(path))
