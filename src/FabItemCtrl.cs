@@ -29,6 +29,10 @@ public class FabItemCtrl : MonoBehaviour
         WWW www = new WWW(templateData.preview + GlobalConstant.OssSuffix.Reduce450);
 
         yield return www;
+        if (!string.IsNullOrEmpty(www.error))
+        {
+            yield break;
+        }
 
         texture = www.texture;
         clothImg.texture = www.texture;
@@ -45,6 +49,10 @@ public class FabItemCtrl : MonoBehaviour
 
     public void OnClickFabBtn()
     {
-        ObserverNotificationCenter.Instance.PostNotify("ChangeFabric", texture, templateData);
+        // A preview that failed to load is no fabric to choose.
+        if (texture != null)
+        {
+            ObserverNotificationCenter.Instance.PostNotify("ChangeFabric", texture, templateData);
+        }
     }
 }

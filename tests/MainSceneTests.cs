@@ -160,4 +160,21 @@ public class MainSceneTests : AppTest
         Assert.DoesNotContain("已保存至相册", Screen());
         Assert.All(Directory.GetFiles(magazine), f => Assert.NotEqual(0, new FileInfo(f).Length));
     }
+
+    // The other version's fabric item, on an object of its own: a preview that fails to load is
+    // neither shown nor handed on as the chosen fabric.
+    [Fact]
+    public void AFabricItemWhosePreviewFailsShowsAndChoosesNothing()
+    {
+        Host.Start("login", DataPath);
+        var item = EngineHost.BuildScene("FabItem : FabItemCtrl")[0].GetComponent<FabItemCtrl>();
+        object[] chosen = null;
+        ObserverNotificationCenter.Instance.AddObserver(item, "ChangeFabric", args => chosen = args);
+        item.SetInfo(new MyFabric { preview = "http://127.0.0.1:9/silk.png" }, true);
+        EngineHost.RunUntilIdle();
+        item.OnClickFabBtn();
+        ObserverNotificationCenter.Instance.RemoveObserver(item, "ChangeFabric");
+        Assert.Null(chosen);
+        Assert.Null(item.GetComponentInChildren<RawImage>().texture);
+    }
 }
