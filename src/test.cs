@@ -99,7 +99,7 @@ public class test : MonoBehaviour
     {
         System.IO.MemoryStream s = new System.IO.MemoryStream(bytelist);
         System.Drawing.Bitmap stampBitmap = (Bitmap)System.Drawing.Image.FromStream(s);
-        s.Close();
+        // The stream stays open: GDI+ reads the image from it for the bitmap's whole life.
         return stampBitmap;
     }
     /// <summary>
