@@ -69,9 +69,9 @@ public class FingerCtrl : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDr
 		else if (Input.touchCount > 1)
 		{
 			Debug.LogError(" two finger");
-			// On the first frame with two fingers, the start positions are captured so the first
-			// scale delta is zero.
-			if (m_IsSingleFinger)
+			// On the first frame with two fingers, or when a finger comes down again, the start
+			// positions are captured so the first scale delta is zero.
+			if (m_IsSingleFinger || Input.GetTouch(0).phase == TouchPhase.Began || Input.GetTouch(1).phase == TouchPhase.Began)
 			{
 				oldPosition1 = Input.GetTouch(0).position;
 				oldPosition2 = Input.GetTouch(1).position;
