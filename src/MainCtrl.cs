@@ -284,16 +284,16 @@ public class MainCtrl : MonoBehaviour
     /// </summary>
     public void OnClickFabLastBtn()
     {
-        // Scroll step is 750 pixels over the clothes list width, not the fabric list width. 750
-        // divided by a width of 3000 moves 0.25 of the range.
-        fabUIHorizontal.scrollRect.horizontalNormalizedPosition -= 750 / uIHorizontal.m_rectWidth;
+        // Scroll step is 750 pixels over the fabric list width. 750 divided by a width of 3000
+        // moves 0.25 of the range.
+        fabUIHorizontal.scrollRect.horizontalNormalizedPosition -= 750 / fabUIHorizontal.m_rectWidth;
     }
     /// <summary>
     /// 选择面料右按钮
     /// </summary>
     public void OnClickFabNextBtn()
     {
-        fabUIHorizontal.scrollRect.horizontalNormalizedPosition += 750 / uIHorizontal.m_rectWidth;
+        fabUIHorizontal.scrollRect.horizontalNormalizedPosition += 750 / fabUIHorizontal.m_rectWidth;
     }
     /// <summary>
     /// 获取面料列表
