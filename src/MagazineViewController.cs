@@ -263,9 +263,8 @@ public class MagazineViewController : ViewController
             GameObject magazineTextureObj = Instantiate(magazineTexturePrefab);
             magazineTextureObj.transform.SetParent(magazineTextureContent.transform);
             magazineTextureObj.transform.localScale = Vector3.one;
-            // Reads the world position but writes the local position, and sets z to 0 so the item
-            // sits on the canvas plane.
-            magazineTextureObj.transform.localPosition = new Vector3(magazineTextureObj.transform.position.x, magazineTextureObj.transform.position.y, 0);
+            // Keeps the local x and y and sets z to 0 so the item sits on the canvas plane.
+            magazineTextureObj.transform.localPosition = new Vector3(magazineTextureObj.transform.localPosition.x, magazineTextureObj.transform.localPosition.y, 0);
             magazineTextureObj.GetComponentInChildren<RawImage>().texture = userTex;
 
             magazineTextureObj.GetComponent<MagazineZoomMove>().MainCamera = sceneController.MagazineScreenShotCamera;
