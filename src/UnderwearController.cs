@@ -102,8 +102,8 @@ public class UnderwearController : ViewController
     }
 
     /// <summary>
-    /// The cloth menu must be built first because it sets m_currMenuID to the first valid slot.
-    /// LoadUnderwearValues reads that id next.
+    /// The cloth menu must be built first because it sets m_currMenuID to the first valid cloth
+    /// item id. LoadUnderwearValues reads that id next.
     /// </summary>
     private void InitView() {
         LoadClothItemMenu();
@@ -148,15 +148,14 @@ public class UnderwearController : ViewController
                         // Index 1 assumes the prefab has the button's own Image first and the
                         // highlight Image second.
                         Image activeImage = menuBttn.GetComponentsInChildren<Image>()[1];
-                        // Only the first listed item is highlighted. m_currMenuID gets the array
-                        // index i, while a click later passes itemId, so the two only match when
-                        // ids equal their slot index.
+                        // Only the first listed item is highlighted. m_currMenuID gets its
+                        // itemId, as a click later passes.
                         if (!activeFlag)
                         {
                             activeImage.gameObject.SetActive(true);
                             m_currClothItemMenuImage = activeImage;
                             activeFlag = true;
-                            m_currMenuID = i;
+                            m_currMenuID = itemId;
 
                         }
                         else
@@ -224,8 +223,11 @@ public class UnderwearController : ViewController
             }
         }
         // Runs even when no renderers were found. In that case the part selected earlier stays
-        // current, and it must not be null.
-        LoadItemFabrics(GetNeiyiFolderName(m_currNeyiItemRender.name));
+        // current; with none selected yet no fabrics are listed.
+        if (m_currNeyiItemRender != null)
+        {
+            LoadItemFabrics(GetNeiyiFolderName(m_currNeyiItemRender.name));
+        }
     }
 
     /// <summary>
