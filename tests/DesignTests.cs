@@ -66,6 +66,7 @@ public class DesignTests : AppTest
         Assert.NotEqual("dress", fabric);
         Assert.Equal(fabric, Tex("Back"));
         Assert.Equal("dress", Tex("Skirt"));
+        Assert.Equal(Color.white, Part("Label").material.color);
         Do("click FabricViewController.ChangeTextureTiling 4");
         Assert.Equal(new Vector2(1.25f, 2.5f), Part("Top").material.mainTextureScale);
         Assert.Equal(new Vector2(1, 1), Part("Label").material.mainTextureScale);
