@@ -17,8 +17,8 @@ public class NeiyiFabricController : MonoBehaviour
         string url = "file://" + path;
         WWW www = new WWW(url);
         yield return www;
-        Texture2D texture = www.texture;
-        if (texture != null)
+        Texture2D texture = new Texture2D(2, 2);
+        if (texture.LoadImage(www.bytes))
         {
             try
             {
