@@ -102,11 +102,12 @@ public class DesignCompController : MonoBehaviour
         string url = "file://" + path;
         WWW www = new WWW(url);
         yield return www;
-        Texture2D texture = www.texture;
+        Texture2D texture = new Texture2D(2, 2);
 
-        if (texture == null)
+        if (!texture.LoadImage(www.bytes))
         {
             texture = ModelsManager.instance.GetModelDefaultTexture(m_modelId);
+            aImage.texture = texture;
             Debug.LogError("Failed to load texture url:" + url);
         }
         else
