@@ -196,8 +196,8 @@ public class ModelsManager : MonoBehaviour
     {
         System.String TextureName = (System.String)objs[0];
         Texture2D t = objs[1] as Texture2D;
-        // Only names recorded by the most recent LoadDesign(int) are served, because that method
-        // clears this map before it rebuilds it.
+        // Only names recorded for the current model are served: both LoadDesign overloads clear
+        // this map before they rebuild the model, and LoadDesign(int) fills it.
         if (m_design_UnloadTextures.ContainsKey(TextureName))
         {
             foreach(System.String clothItem in m_design_UnloadTextures[TextureName])
@@ -306,6 +306,7 @@ public class ModelsManager : MonoBehaviour
         AppLocalData.currDesignId = designData.idDesign;
         AppLocalData.currModelId = designData.idModel;
         ClearCurrDesign();
+        m_design_UnloadTextures.Clear();
        InstatiateModel(designData.idModel);
         GetModelRenders(false);
         if(modelRenders.Count > 0)
