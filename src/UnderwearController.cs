@@ -346,14 +346,14 @@ public class UnderwearController : ViewController
                 Directory.CreateDirectory(path);
             }
             System.IO.File.WriteAllBytes(filename, bytes);
-            // The wait screen is closed only on success. If the write fails, the exception is
-            // logged and the wait screen stays open.
+            // The wait screen is closed on success, and on failure after the exception is logged.
             UIManager.Instance.CloseUI(GlobalConstant.UIName.WaitCanvas);
             OnUnderwearhItemBttnClick(m_currNeyiItemRender, m_currNeiyiItemMenuImage);
         }
         catch (Exception e)
         {
             Debug.LogError("IEnumerator SaveImage: " + e);
+            UIManager.Instance.CloseUI(GlobalConstant.UIName.WaitCanvas);
         }
     }
     #endregion
