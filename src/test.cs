@@ -98,8 +98,9 @@ public class test : MonoBehaviour
     public static System.Drawing.Bitmap GetDrawImage(byte[] bytelist)
     {
         System.IO.MemoryStream s = new System.IO.MemoryStream(bytelist);
-        System.Drawing.Bitmap stampBitmap = (Bitmap)System.Drawing.Image.FromStream(s);
-        // The stream stays open: GDI+ reads the image from it for the bitmap's whole life.
+        // A copy of the decoded image, so the bitmap no longer needs the stream once it is closed.
+        System.Drawing.Bitmap stampBitmap = new Bitmap(System.Drawing.Image.FromStream(s));
+        s.Close();
         return stampBitmap;
     }
     /// <summary>
