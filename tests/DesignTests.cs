@@ -152,21 +152,12 @@ public class DesignTests : AppTest
 
         Do("tap 上身2");
         Assert.EndsWith("上身2 | 请添加面料 | 添加面料", View("UnderwearViewCanvas"));
-    }
 
-    [Fact]
-    public void UnderwearViewOpensOnTheFirstListedClothItemEvenWhenItHasNoParts()
-    {
-        SignedIn();
-        SavedDesign(16, 1, "Cup");
-        Do("click SceneController.OnLoadPersonalCenter");
-        Do("click PersonalCenterController.OnLoadDesingView");
-        Do("tap 内衣");
-        Do("tap 编辑");
+        // The view opens on the first listed cloth item, whatever its slot, even one with no parts.
+        Do("click UnderwearController.OnCloseView");
         AppLocalData.modelsData[1] = new ModelData { ModelId = 1, clothItemsId = new[] { 1, 0 } };
         Do("click SceneController.OnLoadDetailsView");
         Assert.Equal("内衣面料 | 下身 | 上身 | 下身1 | 请添加面料 | 添加面料", View("UnderwearViewCanvas"));
-
         Do("click UnderwearController.OnCloseView");
         AppLocalData.modelsData[1] = new ModelData { ModelId = 1, clothItemsId = new[] { 2, 1 } };
         Assert.DoesNotContain("error", Do("click SceneController.OnLoadDetailsView"));
