@@ -77,9 +77,10 @@ public class FabricManagerController : ViewController
     {
         // Payload order is texture, bytes, file name. A null texture leaves the earlier texture,
         // bytes and name in place.
-        if ((Texture2D)obj[0] != null)
+        Texture2D picked = (Texture2D)obj[0];
+        if (picked != null)
         {
-            texture = (Texture2D)obj[0];
+            texture = picked;
             fabricImagePrev.texture = texture;
             fabricImagePrev.gameObject.SetActive(true);
             bytes = obj[1] as byte[];

@@ -152,8 +152,8 @@ public class PersonalInfoViewController : ViewController
     private void SaveInfoData()
     {
         // Only the label being edited holds the full text; the other may show a 20-character cut.
-        AppLocalData.userInfoData.UserName = currText == userName ? userName.text : AppLocalData.userInfoData.UserName;
-        AppLocalData.userInfoData.UserDescription = currText == userDescript ? userDescript.text : AppLocalData.userInfoData.UserDescription;
+        if (currText == userName) AppLocalData.userInfoData.UserName = userName.text;
+        if (currText == userDescript) AppLocalData.userInfoData.UserDescription = userDescript.text;
         AppLocalData.SavePersonalInfomation();
     }
 
