@@ -202,10 +202,10 @@ public class AppLocalData : MonoBehaviour
     void LoadDefaultTexturesData(bool loadDefaultFile)
     {
         defaultTextureData.Clear();
-        string persistentDataDefaultFilePath = loadDefaultFile
+        string defaultTexturesFilePath = loadDefaultFile
             ? Path.Combine(Application.streamingAssetsPath, dTexturesDataFileName)
             : Path.Combine(Application.persistentDataPath, dTexturesDataFileName);
-        if (ReadJsonFile(persistentDataDefaultFilePath, jsonDefaulTextures))
+        if (ReadJsonFile(defaultTexturesFilePath, jsonDefaulTextures))
         {
             for (var i = 0; i < jsonDefaulTextures.textures.Count; i++)
             {

@@ -156,8 +156,8 @@ public class FabricViewController : ViewController
                             Button userFabricObj = Instantiate(userFabricBttnPrefab);
                             userFabricObj.transform.SetParent(fabricListContent.transform);
                             userFabricObj.transform.localScale = Vector3.one;
-                            FRawImageController prevats = userFabricObj.GetComponent<FRawImageController>();
-                            prevats.Create(item.preview, item, true);
+                            FRawImageController itemImgCtrl = userFabricObj.GetComponent<FRawImageController>();
+                            itemImgCtrl.Create(item.preview, item, true);
                         }
                     }
 					else
@@ -180,7 +180,7 @@ public class FabricViewController : ViewController
             // Existing category buttons are removed first so a reload does not add duplicates.
             ClearContentValues(fabricCategMenuContent);
 			WWWForm wWWForm = new WWWForm();
-            Net.Instance.Send<List<FabricMenu>>(GlobalConstant.URL.FabricMuneList, wWWForm, dd);
+            Net.Instance.Send<List<FabricMenu>>(GlobalConstant.URL.FabricMuneList, wWWForm, OnFabricCategMenuLoaded);
         }
     }
 
@@ -245,7 +245,7 @@ public class FabricViewController : ViewController
 
     /// <summary>
     /// Only one category highlight is visible at a time: the old image is hidden before the new one
-    /// is stored. currFabricCategImage must already be set by dd, or this throws.
+    /// is stored. currFabricCategImage must already be set by OnFabricCategMenuLoaded, or this throws.
     /// </summary>
     void OnFabricCategMenuClick(int menuId, UnityEngine.UI.Image activeImage) 
     {
@@ -384,7 +384,7 @@ public class FabricViewController : ViewController
     /// Builds one button per category and selects the first, loading its fabrics. When the server
     /// returns none, a default category is created on the server and then selected.
     /// </summary>
-    private void dd(ServerCallback<List<FabricMenu>> data)
+    private void OnFabricCategMenuLoaded(ServerCallback<List<FabricMenu>> data)
     {
         if (data.result.Count != 0)
         {

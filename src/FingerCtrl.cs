@@ -79,7 +79,7 @@ public class FingerCtrl : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDr
 
 			if (Input.GetTouch(0).phase == TouchPhase.Moved || Input.GetTouch(1).phase == TouchPhase.Moved)
 			{
-				ScaleCamera();
+				ScaleTexture();
 			}
 			// Blocks drag offsets while a pinch is active; the flag is reset only when no touches
 			// remain.
@@ -93,7 +93,7 @@ public class FingerCtrl : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDr
 			}
 		}
 	}
-	private void ScaleCamera()
+	private void ScaleTexture()
 	{
 		Vector2 tempPosition1 = Input.GetTouch(0).position;
 		Vector2 tempPosition2 = Input.GetTouch(1).position;

@@ -558,11 +558,11 @@ public class LoginController : MonoBehaviour
       if (toggleDealer != null && toggleDesigner != null && toggleBrandSide != null && toggleMerchants != null)
       {
          // Unselected role labels use this light violet, and the selected one is white.
-         Color colWat = new Color(203f / 255, 168f / 255, 1f, 1f);
-         toggleDealer.GetComponentInChildren<Text>().color = toggleDealer.isOn ? Color.white : colWat;
-         toggleDesigner.GetComponentInChildren<Text>().color = toggleDesigner.isOn ? Color.white : colWat;
-         toggleMerchants.GetComponentInChildren<Text>().color = toggleMerchants.isOn ? Color.white : colWat;
-         toggleBrandSide.GetComponentInChildren<Text>().color = toggleBrandSide.isOn ? Color.white : colWat;
+         Color unselectedColor = new Color(203f / 255, 168f / 255, 1f, 1f);
+         toggleDealer.GetComponentInChildren<Text>().color = toggleDealer.isOn ? Color.white : unselectedColor;
+         toggleDesigner.GetComponentInChildren<Text>().color = toggleDesigner.isOn ? Color.white : unselectedColor;
+         toggleMerchants.GetComponentInChildren<Text>().color = toggleMerchants.isOn ? Color.white : unselectedColor;
+         toggleBrandSide.GetComponentInChildren<Text>().color = toggleBrandSide.isOn ? Color.white : unselectedColor;
       }
    }
 }

@@ -329,9 +329,9 @@ public class MainCtrl : MonoBehaviour
             item.name = index.ToString();
             Debug.LogError(index);
             item.gameObject.SetActive(true);
-            FabItemCtrl clothItemCtrl = item.GetComponent<FabItemCtrl>();
+            FabItemCtrl fabItemCtrl = item.GetComponent<FabItemCtrl>();
             // Only index 0 is preselected, and only after a fresh upload.
-            clothItemCtrl.SetInfo(list[index], ischangFab && index == 0);
+            fabItemCtrl.SetInfo(list[index], ischangFab && index == 0);
         });
     }
     #endregion

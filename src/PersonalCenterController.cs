@@ -31,7 +31,7 @@ public class PersonalCenterController : ViewController
     {
         // The picked photo arrives through the "Completed" notification; the observer is removed
         // in OnDestroy so a destroyed view is not called back.
-        ObserverNotificationCenter.Instance.AddObserver(this, "Completed", AddFabricCalback);
+        ObserverNotificationCenter.Instance.AddObserver(this, "Completed", AddImageCallback);
         ObserverNotificationCenter.Instance.AddObserver(this, "VIPFresh", InitMemberView);
 
         m_lastPickUpSuccessful = false;
@@ -65,7 +65,7 @@ public class PersonalCenterController : ViewController
         ObserverNotificationCenter.Instance.RemoveObserver(this, "VIPFresh");
     }
 
-    private void AddFabricCalback(params object[] obj)
+    private void AddImageCallback(params object[] obj)
     {
         // obj[0] must be a Texture2D or null; the texture only counts as a new avatar when it is
         // not null.
@@ -215,12 +215,12 @@ public class PersonalCenterController : ViewController
             // with nothing shown to the user.
             if (webRequest.responseCode == 200)
             {
-                string gs = webRequest.downloadHandler.text;
-                Debug.LogError(gs);
+                string jsonStr = webRequest.downloadHandler.text;
+                Debug.LogError(jsonStr);
                 MemberInfoData data = new MemberInfoData();
                 // FromJsonOverwrite fills the existing object, so fields missing from the reply
                 // keep their default values.
-                JsonUtility.FromJsonOverwrite(gs, data);
+                JsonUtility.FromJsonOverwrite(jsonStr, data);
                 if (data.status == 0)
                 {
                     memberPannel.SetActive(true);

@@ -56,8 +56,8 @@ public class Player : MonoBehaviour
         else
         {
             float sizerate = 1.0f * t.height / t.width;
-            float width = tarWidth * sizerate;
-            show2D.GetComponent<RectTransform>().sizeDelta = new Vector2(tarWidth, width);
+            float height = tarWidth * sizerate;
+            show2D.GetComponent<RectTransform>().sizeDelta = new Vector2(tarWidth, height);
         }
 
 

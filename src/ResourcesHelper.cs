@@ -308,11 +308,11 @@ public class ResourcesHelper : MonoBehaviour
     /// The PNG is encoded before yielding, so the frame-end wait does not affect which pixels are
     /// saved. The texture is renamed so its cache key matches the file name.
     /// </summary>
-    IEnumerator SaveTexture(Texture2D screenShot, string afilename, string path)
+    IEnumerator SaveTexture(Texture2D texture, string afilename, string path)
     {
 
-        byte[] bytes = screenShot.EncodeToPNG();
-        screenShot.name = afilename;
+        byte[] bytes = texture.EncodeToPNG();
+        texture.name = afilename;
         yield return new WaitForEndOfFrame();
 
         string filename = Path.Combine(path, afilename + ".png");
@@ -323,7 +323,7 @@ public class ResourcesHelper : MonoBehaviour
                 Directory.CreateDirectory(path);
             }
             System.IO.File.WriteAllBytes(filename, bytes);
-            AddUserTexture(path, screenShot);
+            AddUserTexture(path, texture);
         }
         catch (Exception e)
         {

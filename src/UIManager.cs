@@ -148,10 +148,10 @@ public class UIManager : MonoBehaviour
         GameObject oUI = OpenUI(GlobalConstant.UIName.AddTextDlgCanvas);
         if (oUI != null)
         {
-            AddTextDlgCtrl tipCnTemp = oUI.GetComponent<AddTextDlgCtrl>();
-            if (tipCnTemp != null)
+            AddTextDlgCtrl addTextDlgCtrl = oUI.GetComponent<AddTextDlgCtrl>();
+            if (addTextDlgCtrl != null)
             {
-                tipCnTemp.SetInfo(placeholderText, actionCallback);
+                addTextDlgCtrl.SetInfo(placeholderText, actionCallback);
             }
         }
     }

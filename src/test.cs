@@ -42,10 +42,10 @@ public class test : MonoBehaviour
 
 
 		// 加载模型图----先加载模型图 是因为模型图的大小决定了背景花（花大小经常改变策略）
-		WWW elementWW = new WWW(template2D.thumbnail + "?x-oss-process=image/resize,l_450");
-		yield return elementWW;
+		WWW modelWW = new WWW(template2D.thumbnail + "?x-oss-process=image/resize,l_450");
+		yield return modelWW;
 		// Re-encodes as PNG so System.Drawing can decode the bytes.
-		byte[] byteList = elementWW.texture.EncodeToPNG();
+		byte[] byteList = modelWW.texture.EncodeToPNG();
 		Bitmap bitmap = GetDrawImage(byteList);
 
 		System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bitmap);
@@ -54,10 +54,10 @@ public class test : MonoBehaviour
 		g.SmoothingMode = SmoothingMode.HighQuality;
 
 		//加载衣服图
-		WWW elementWWW = new WWW(template2D.clotheImage + "?x-oss-process=image/resize,l_450");
-		yield return elementWWW;
-		byte[] byteList1 = elementWWW.texture.EncodeToPNG();
-		Bitmap bitmap_clothe = GetDrawImage(byteList1);
+		WWW clotheWW = new WWW(template2D.clotheImage + "?x-oss-process=image/resize,l_450");
+		yield return clotheWW;
+		byte[] clotheByteList = clotheWW.texture.EncodeToPNG();
+		Bitmap bitmap_clothe = GetDrawImage(clotheByteList);
 
 		// 加载背景花
 		WWW bgFabWW = new WWW("https://assets.example/dw/19422005263817.jpg?x-oss-process" +
