@@ -228,9 +228,9 @@ public class BackendServerHelper : MonoBehaviour
         }
         else
         {
-            Texture myTexture = ((DownloadHandlerTexture)www.downloadHandler).texture;
+            Texture2D myTexture = ((DownloadHandlerTexture)www.downloadHandler).texture;
 
-            ResourcesHelper.OnSaveTextureToUserFolder((Texture2D)myTexture, AppLocalData.userInfoData.UserLocalIcon, 
+            ResourcesHelper.OnSaveTextureToUserFolder(myTexture, AppLocalData.userInfoData.UserLocalIcon, 
                 AppLocalData.userIconImageSavePath);
         }
 

@@ -206,7 +206,7 @@ public class ClothShowCtrl : MonoBehaviour
         float ratio1Width = 1f;
         ratio1Width = (curClothInfo.width*1.0f) / 10 / curFabricInfo.sizeWidth;
         Debug.LogError(ratio1Width);
-        string ratio = ((float)(10 / clothRawImage.material.GetTextureScale("_FabTex").x)*ratio1Width).ToString();
+        string ratio = ((10 / clothRawImage.material.GetTextureScale("_FabTex").x)*ratio1Width).ToString();
 
         form.AddField("templateId", curClothInfo.id);
         form.AddField("ratio", ratio);
@@ -269,8 +269,7 @@ public class ClothShowCtrl : MonoBehaviour
         {
             Debug.Log("Path not found. Has been created");
             UIManager.Instance.CloseUI(GlobalConstant.UIName.WaitCanvas);
-            string tempPath = System.IO.Path.GetDirectoryName(path);
-            System.IO.Directory.CreateDirectory(tempPath);
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
         }
 
         if (string.IsNullOrEmpty(path))

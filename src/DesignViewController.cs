@@ -76,7 +76,7 @@ public class DesignViewController : ViewController
             for(int i = 0; i < AppLocalData.categoryData.Count; i++)
             {
                 int itemId = AppLocalData.categoryData[i].id;
-                Button bttn = Instantiate(clothesMenuBttnPrefab) as Button;
+                Button bttn = Instantiate(clothesMenuBttnPrefab);
                 bttn.transform.SetParent(clothesMenuContent.transform);
                 bttn.transform.localScale = Vector3.one;
                 bttn.GetComponentInChildren<Text>().text = AppLocalData.categoryData[i].title;
@@ -139,7 +139,7 @@ public class DesignViewController : ViewController
                 {
                     designsFound += 1;
 
-                    GameObject prev = Instantiate(designPrevPrefab) as GameObject;
+                    GameObject prev = Instantiate(designPrevPrefab);
                     prev.transform.SetParent(designListContent.transform);
                     prev.transform.localScale = Vector3.one;
 
@@ -164,7 +164,7 @@ public class DesignViewController : ViewController
             // The placeholder appears only when no active design matches the category.
             if (designsFound == 0 && emptyPrevPrefab != null)
             {
-                GameObject emptyPrev = Instantiate(emptyPrevPrefab) as GameObject;
+                GameObject emptyPrev = Instantiate(emptyPrevPrefab);
                 emptyPrev.transform.SetParent(designListContent.transform);
                 emptyPrev.transform.localScale = Vector3.one;
                 emptyPrev.GetComponentInChildren<Text>().text = "这个分类没有设计";

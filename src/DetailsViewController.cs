@@ -76,7 +76,7 @@ public class DetailsViewController : ViewController {
                     // Skips -1 entries and ids without data, so firstActive rather than i == 0
                     // picks the first highlighted button.
                     if (itemId != -1 && AppLocalData.clothItemsData.ContainsKey(itemId)) {
-                        Button bttn = Instantiate(clothItemMenuBttnPrefab) as Button;
+                        Button bttn = Instantiate(clothItemMenuBttnPrefab);
                         bttn.transform.SetParent(clothItemMenuContent.transform);
                         bttn.transform.localScale = Vector3.one;
                         bttn.GetComponentInChildren<Text>().text = LanguageHelper.Traslate(AppLocalData.clothItemsData[itemId].title);
@@ -131,7 +131,7 @@ public class DetailsViewController : ViewController {
                 // listener keeps its own sprite name.
                 foreach (var item in ResourcesHelper.spritesList[resKey].sprites.Values) {
                     Sprite currItem = item;
-                    Button bttn = Instantiate(clothItemBttnPrefab) as Button;
+                    Button bttn = Instantiate(clothItemBttnPrefab);
                     bttn.transform.SetParent(clothItemListContent.transform);
                     bttn.transform.localScale = Vector3.one;
                     bttn.GetComponent<Image>().sprite = currItem;

@@ -578,10 +578,8 @@ public class FabricManagerController : ViewController
         // Takes the first two characters of the title plus a timestamp when the title is longer
         // than 2, e.g. "Silk Satin" gives "Si" followed by the time; shorter titles are used as
         // they are.
-        string fileName = AppLocalData.fmlMaterialData[currCatgManagerId].title.Length > 2 ? AppLocalData.fmlMaterialData[currCatgManagerId].title.Substring(0, 2) +
+        return AppLocalData.fmlMaterialData[currCatgManagerId].title.Length > 2 ? AppLocalData.fmlMaterialData[currCatgManagerId].title.Substring(0, 2) +
             System.DateTime.Now.ToString("yy-MM-dd-HH-mmss") : AppLocalData.fmlMaterialData[currCatgManagerId].title;
-
-        return fileName;
     }
 
     public void OnClickNextBtn()

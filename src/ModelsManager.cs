@@ -290,8 +290,7 @@ public class ModelsManager : MonoBehaviour
              // Without a saved design the model keeps its prefab layout and only receives the
              // model's default texture.
              InstatiateModel(AppLocalData.currModelId);
-             Texture2D t = models[AppLocalData.currModelId].defaultTexture;
-             ChangeCurrentModelTexture(t);
+             ChangeCurrentModelTexture(models[AppLocalData.currModelId].defaultTexture);
         }
     }
 
@@ -461,7 +460,7 @@ public class ModelsManager : MonoBehaviour
                     }
                 }
 
-                DesignData designData = new DesignData
+                return new DesignData
                 {
                     idDesign = AppLocalData.currDesignId,
                     idCategory = AppLocalData.currCategoryId,
@@ -477,7 +476,6 @@ public class ModelsManager : MonoBehaviour
                     textureScale_y = textureScalesY,
                     active = true
                 };
-                return designData;
             }
             return null;
     }
@@ -556,8 +554,7 @@ public class ModelsManager : MonoBehaviour
                         }
                     }
                    
-                    int count = clothType.childCount;
-                   if (count > 0)
+                   if (clothType.childCount > 0)
                    {
                         foreach(Transform t in clothType)
                         {
@@ -829,8 +826,7 @@ public class ModelsManager : MonoBehaviour
     {
             // Only the Y angle is set, as an absolute value rather than an increment. The X and Z
             // angles are kept.
-            Vector3 v = new Vector3(modelPosition.eulerAngles.x, value, modelPosition.eulerAngles.z);
-            modelPosition.eulerAngles = v;
+            modelPosition.eulerAngles = new Vector3(modelPosition.eulerAngles.x, value, modelPosition.eulerAngles.z);
     }
     public void MoveModelAxis(float value)
     {

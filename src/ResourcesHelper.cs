@@ -210,7 +210,7 @@ public class ResourcesHelper : MonoBehaviour
         Texture2D t = null;
         foreach(KeyValuePair<string, AppUserTextures> entry in userTexturesList)
         {
-            if (entry.Value.textures.ContainsKey(textureName) && entry.Value.textures.ContainsKey(textureName)) {
+            if (entry.Value.textures.ContainsKey(textureName)) {
                 t = entry.Value.textures[textureName];
                 return t;
             }

@@ -18,7 +18,6 @@ public class SelcetPhotoController : MonoBehaviour
 
     private void Completed(string path)
     {
-        var url = "file://" + path;
         FileInfo fi = new FileInfo(path);                          //读取图片大小
         // Files of 20 MB or more, measured at two decimals, are rejected before loading.
         if (ConvertBytesToMegabytes(fi.Length) >= 20)

@@ -6,8 +6,7 @@ internal class USavePicToAlbumUnsupported : IUSavePicToAlbum
 
     public void SavePictureToAlbum(string filename)
     {
-        var message = "USavePicToAlbum is not supported on this platform.";
-        Debug.Log(message);
+        Debug.Log("USavePicToAlbum is not supported on this platform.");
     }
     
 #endregion
