@@ -150,16 +150,16 @@ public class ClothShowCtrl : MonoBehaviour
     {
         switch (dir)
         {
-            case 4:
+            case (int)GlobalConstant.DirectionBtn.Right:
                 ObserverNotificationCenter.Instance.PostNotify("ChangeDirection", 0.02f, 0f);
                 break;
-            case 3:
+            case (int)GlobalConstant.DirectionBtn.Left:
                 ObserverNotificationCenter.Instance.PostNotify("ChangeDirection", -0.02f, 0f);
                 break;
-            case 2:
+            case (int)GlobalConstant.DirectionBtn.Up:
                 ObserverNotificationCenter.Instance.PostNotify("ChangeDirection", 0f, 0.02f);
                 break;
-            case 1:
+            case (int)GlobalConstant.DirectionBtn.Down:
                 ObserverNotificationCenter.Instance.PostNotify("ChangeDirection", 0f, -0.02f);
                 break;
             default:
