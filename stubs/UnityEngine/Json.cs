@@ -64,7 +64,7 @@ namespace UnityEngine
     public static class PlayerPrefs
     {
         internal static JObject cache;
-        static string File => Path.Combine(Application.persistentDataPath, "playerprefs.json");
+        static string FilePath => Path.Combine(Application.persistentDataPath, "playerprefs.json");
 
         static JObject Prefs
         {
@@ -72,13 +72,13 @@ namespace UnityEngine
             {
                 if (cache == null)
                 {
-                    try { cache = System.IO.File.Exists(File) ? JObject.Parse(System.IO.File.ReadAllText(File)) : new JObject(); }
+                    try { cache = System.IO.File.Exists(FilePath) ? JObject.Parse(System.IO.File.ReadAllText(FilePath)) : new JObject(); }
                     catch (Exception) { cache = new JObject(); }
                 }
                 return cache;
             }
         }
-        static void Save() => System.IO.File.WriteAllText(File, Prefs.ToString());
+        static void Save() => System.IO.File.WriteAllText(FilePath, Prefs.ToString());
 
         public static bool HasKey(string key) => Prefs[key] != null;
         public static void DeleteKey(string key) { if (Prefs.Remove(key)) Save(); }

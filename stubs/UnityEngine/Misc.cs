@@ -65,9 +65,9 @@ namespace UnityEngine
                 default: return new Color(V, p, q, 1);
             }
         }
-        internal int ToArgb() => (B(a) << 24) | (B(r) << 16) | (B(g) << 8) | B(b);
+        internal int ToArgb() => (ToByte(a) << 24) | (ToByte(r) << 16) | (ToByte(g) << 8) | ToByte(b);
         internal static Color FromArgb(int c) => new Color(((c >> 16) & 255) / 255f, ((c >> 8) & 255) / 255f, (c & 255) / 255f, ((c >> 24) & 255) / 255f);
-        static int B(float f) => (int)Math.Round(Mathf.Clamp01(f) * 255);
+        static int ToByte(float f) => (int)Math.Round(Mathf.Clamp01(f) * 255);
         public override string ToString() => $"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})";
     }
 
