@@ -784,8 +784,7 @@ public class SceneController : MonoBehaviour
         if (!Directory.Exists(Path.GetDirectoryName(path)))
         {
             Debug.Log("Path not found. Has been created");
-            string parentPath = Path.GetDirectoryName(path);
-            Directory.CreateDirectory(parentPath);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
         }
         if (string.IsNullOrEmpty(path))
         {
